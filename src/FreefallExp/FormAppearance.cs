@@ -1,0 +1,442 @@
+namespace FreefallExp
+{
+    using System;
+    using System.ComponentModel;
+    using System.Drawing;
+    using System.Runtime.CompilerServices;
+    using System.Runtime.InteropServices;
+    using System.Windows.Forms;
+
+    public partial class FormAppearance : Form
+    {
+        private Panel AppearancePanel;
+        private CheckBox cbImagery;
+        private ComboBox puImagery;
+        private CheckBox coastlines;
+        private CheckBox boundaries;
+        private CheckBox cities;
+        private CheckBox night;
+        private CheckBox time;
+        private CheckBox network;
+        private CheckBox grid;
+        private Button cwNetwork;
+        private Button cwGrid;
+        private Button cwCoastlines;
+        private Button cwBoundaries;
+        private Button cwCities;
+        private ColorDialog colorDialog1;
+        private TrackBar tbShadow;
+        private CheckBox links;
+        private Button cwLinks;
+        private Timer timer1;
+        private ComboBox puGrid;
+        private IContainer components;
+        private Freefall freefall;
+        private unsafe iConfig* config;
+
+        public unsafe FormAppearance(Freefall freefall)
+        {
+            this.freefall = freefall;
+            bool flag = false;
+            try
+            {
+                this.InitializeComponent();
+                // Cleared so the form can be hosted as a child control inside another window
+                // instead of standing alone as a top-level window.
+                base.TopLevel = false;
+                iConfig* config = Module1.GetConfig(0);
+                this.config = config;
+                // The "Day and night" entry is added only when the config exists and its flag byte
+                // is nonzero, so the imagery list can start at either entry and an index into
+                // puImagery has no fixed meaning without that flag.
+                if ((config != null) && (*((sbyte*) (((void*) (((IntPtr) config) + 0x247b)))) != 0))
+                {
+                    this.puImagery.Items.Add("Day and night");
+                }
+                this.puImagery.Items.Add("Night");
+                this.puImagery.Items.Add("Topography");
+                this.puImagery.Items.Add("Topography 2");
+                // Every grid label ends in the degree sign, and the list order runs 1, 2, 5, 10,
+                // 15, 30.
+                string str = '°'.ToString();
+                this.puGrid.Items.Add("1" + str);
+                this.puGrid.Items.Add("2" + str);
+                this.puGrid.Items.Add("5" + str);
+                this.puGrid.Items.Add("10" + str);
+                this.puGrid.Items.Add("15" + str);
+                this.puGrid.Items.Add("30" + str);
+                flag = true;
+            }
+            finally
+            {
+                // If anything above throws, the partly built form is disposed before the exception
+                // leaves the constructor, because the caller never receives the instance and could
+                // not dispose it.
+                if (!flag)
+                {
+                    base.Dispose(true);
+                }
+            }
+        }
+
+        private void DisposeComponents()
+        {
+            IContainer container = this.components;
+            if (container != null)
+            {
+                container.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Copies an RGB triple of floats (three consecutive 4-byte floats at c, c+4, c+8) into the
+        /// button's BackColor, clamping each channel to 0..255. For example 0.5 gives (int)127.5 =
+        /// 127, 1.2 gives 306 and is clamped to 255, and -0.1 gives 0.
+        /// </summary>
+        protected unsafe void SetColor(Button b, float* c)
+        {
+            int num = (int) (*((float*) c) * 255.0);
+            if (num < 0)
+            {
+                num = 0;
+            }
+            else if (num > 0xff)
+            {
+                num = 0xff;
+            }
+            int green = (int) (*((float*) (((void*) (((IntPtr) c) + 4)))) * 255.0);
+            if (green < 0)
+            {
+                green = 0;
+            }
+            else if (green > 0xff)
+            {
+                green = 0xff;
+            }
+            int blue = (int) (*((float*) (((void*) (((IntPtr) c) + 8)))) * 255.0);
+            if (blue < 0)
+            {
+                blue = 0;
+            }
+            else if (blue > 0xff)
+            {
+                blue = 0xff;
+            }
+            Color color = Color.FromArgb(num, green, blue);
+            b.BackColor = color;
+        }
+
+        /// <summary>
+        /// Reverse of SetColor: writes the button's colour back as three floats in 0..1 and marks
+        /// the settings modified. A value that went through SetColor may come back slightly
+        /// different, since 0.5 becomes 127 and then 127/255 ≈ 0.498.
+        /// </summary>
+        protected unsafe void GetColor(Button b, float* c)
+        {
+            Color backColor = b.BackColor;
+            *((float*) c) = ((float) backColor.R) / 255f;
+            *((float*) (((void*) (((IntPtr) c) + 4)))) = ((float) backColor.G) / 255f;
+            *((float*) (((void*) (((IntPtr) c) + 8)))) = ((float) backColor.B) / 255f;
+            this.freefall.setModified();
+        }
+
+        /// <summary>
+        /// Any nonzero byte counts as checked, not only 1.
+        /// </summary>
+        protected void SetChecked(CheckBox cb, sbyte val)
+        {
+            if (val != 0)
+            {
+                cb.Checked = true;
+            }
+            else
+            {
+                cb.Checked = false;
+            }
+        }
+
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FreefallExp.FormAppearance));
+            this.AppearancePanel = new System.Windows.Forms.Panel();
+            this.links = new System.Windows.Forms.CheckBox();
+            this.cwLinks = new System.Windows.Forms.Button();
+            this.tbShadow = new System.Windows.Forms.TrackBar();
+            this.cwNetwork = new System.Windows.Forms.Button();
+            this.cwGrid = new System.Windows.Forms.Button();
+            this.cwCoastlines = new System.Windows.Forms.Button();
+            this.cwBoundaries = new System.Windows.Forms.Button();
+            this.cwCities = new System.Windows.Forms.Button();
+            this.puGrid = new System.Windows.Forms.ComboBox();
+            this.time = new System.Windows.Forms.CheckBox();
+            this.network = new System.Windows.Forms.CheckBox();
+            this.grid = new System.Windows.Forms.CheckBox();
+            this.coastlines = new System.Windows.Forms.CheckBox();
+            this.boundaries = new System.Windows.Forms.CheckBox();
+            this.cities = new System.Windows.Forms.CheckBox();
+            this.night = new System.Windows.Forms.CheckBox();
+            this.puImagery = new System.Windows.Forms.ComboBox();
+            this.cbImagery = new System.Windows.Forms.CheckBox();
+            this.colorDialog1 = new System.Windows.Forms.ColorDialog();
+            this.timer1 = new System.Windows.Forms.Timer(this.components);
+            this.AppearancePanel.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize) this.tbShadow).BeginInit();
+            base.SuspendLayout();
+            this.AppearancePanel.Controls.Add(this.links);
+            this.AppearancePanel.Controls.Add(this.cwLinks);
+            this.AppearancePanel.Controls.Add(this.tbShadow);
+            this.AppearancePanel.Controls.Add(this.cwNetwork);
+            this.AppearancePanel.Controls.Add(this.cwGrid);
+            this.AppearancePanel.Controls.Add(this.cwCoastlines);
+            this.AppearancePanel.Controls.Add(this.cwBoundaries);
+            this.AppearancePanel.Controls.Add(this.cwCities);
+            this.AppearancePanel.Controls.Add(this.puGrid);
+            this.AppearancePanel.Controls.Add(this.time);
+            this.AppearancePanel.Controls.Add(this.network);
+            this.AppearancePanel.Controls.Add(this.grid);
+            this.AppearancePanel.Controls.Add(this.coastlines);
+            this.AppearancePanel.Controls.Add(this.boundaries);
+            this.AppearancePanel.Controls.Add(this.cities);
+            this.AppearancePanel.Controls.Add(this.night);
+            this.AppearancePanel.Controls.Add(this.puImagery);
+            this.AppearancePanel.Controls.Add(this.cbImagery);
+            resources.ApplyResources(this.AppearancePanel, "AppearancePanel");
+            this.AppearancePanel.Name = "AppearancePanel";
+            this.AppearancePanel.MouseDown += new MouseEventHandler(this.AppearancePanel_MouseDown);
+            resources.ApplyResources(this.links, "links");
+            this.links.Name = "links";
+            this.links.UseVisualStyleBackColor = true;
+            this.links.CheckedChanged += new EventHandler(this.links_CheckedChanged);
+            resources.ApplyResources(this.cwLinks, "cwLinks");
+            this.cwLinks.Name = "cwLinks";
+            this.cwLinks.UseVisualStyleBackColor = true;
+            this.cwLinks.Click += new EventHandler(this.cwLinks_Click);
+            resources.ApplyResources(this.tbShadow, "tbShadow");
+            this.tbShadow.Maximum = 100;
+            this.tbShadow.Name = "tbShadow";
+            this.tbShadow.TickStyle = TickStyle.None;
+            this.tbShadow.Scroll += new EventHandler(this.tbShadow_Scroll);
+            resources.ApplyResources(this.cwNetwork, "cwNetwork");
+            this.cwNetwork.Name = "cwNetwork";
+            this.cwNetwork.UseVisualStyleBackColor = true;
+            this.cwNetwork.Click += new EventHandler(this.cwNetwork_Click);
+            resources.ApplyResources(this.cwGrid, "cwGrid");
+            this.cwGrid.Name = "cwGrid";
+            this.cwGrid.UseVisualStyleBackColor = true;
+            this.cwGrid.Click += new EventHandler(this.cwGrid_Click);
+            resources.ApplyResources(this.cwCoastlines, "cwCoastlines");
+            this.cwCoastlines.Name = "cwCoastlines";
+            this.cwCoastlines.UseVisualStyleBackColor = true;
+            this.cwCoastlines.Click += new EventHandler(this.cwCoastlines_Click);
+            resources.ApplyResources(this.cwBoundaries, "cwBoundaries");
+            this.cwBoundaries.Name = "cwBoundaries";
+            this.cwBoundaries.UseVisualStyleBackColor = true;
+            this.cwBoundaries.Click += new EventHandler(this.cwBoundaries_Click);
+            resources.ApplyResources(this.cwCities, "cwCities");
+            this.cwCities.Name = "cwCities";
+            this.cwCities.UseVisualStyleBackColor = true;
+            this.cwCities.Click += new EventHandler(this.cwCities_Click);
+            this.puGrid.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.puGrid.FormattingEnabled = true;
+            resources.ApplyResources(this.puGrid, "puGrid");
+            this.puGrid.Name = "puGrid";
+            this.puGrid.SelectedIndexChanged += new EventHandler(this.puGrid_SelectedIndexChanged);
+            resources.ApplyResources(this.time, "time");
+            this.time.Name = "time";
+            this.time.UseVisualStyleBackColor = true;
+            this.time.CheckedChanged += new EventHandler(this.time_CheckedChanged);
+            resources.ApplyResources(this.network, "network");
+            this.network.Name = "network";
+            this.network.UseVisualStyleBackColor = true;
+            this.network.CheckedChanged += new EventHandler(this.network_CheckedChanged);
+            resources.ApplyResources(this.grid, "grid");
+            this.grid.Name = "grid";
+            this.grid.UseVisualStyleBackColor = true;
+            this.grid.CheckedChanged += new EventHandler(this.grid_CheckedChanged);
+            resources.ApplyResources(this.coastlines, "coastlines");
+            this.coastlines.Name = "coastlines";
+            this.coastlines.UseVisualStyleBackColor = true;
+            this.coastlines.CheckedChanged += new EventHandler(this.coastlines_CheckedChanged);
+            resources.ApplyResources(this.boundaries, "boundaries");
+            this.boundaries.Name = "boundaries";
+            this.boundaries.UseVisualStyleBackColor = true;
+            this.boundaries.CheckedChanged += new EventHandler(this.boundaries_CheckedChanged);
+            resources.ApplyResources(this.cities, "cities");
+            this.cities.Name = "cities";
+            this.cities.UseVisualStyleBackColor = true;
+            this.cities.CheckedChanged += new EventHandler(this.cities_CheckedChanged);
+            resources.ApplyResources(this.night, "night");
+            this.night.Name = "night";
+            this.night.UseVisualStyleBackColor = true;
+            this.night.CheckedChanged += new EventHandler(this.night_CheckedChanged);
+            this.puImagery.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.puImagery.FormattingEnabled = true;
+            resources.ApplyResources(this.puImagery, "puImagery");
+            this.puImagery.Name = "puImagery";
+            this.puImagery.SelectedIndexChanged += new EventHandler(this.puImagery_SelectedIndexChanged);
+            resources.ApplyResources(this.cbImagery, "cbImagery");
+            this.cbImagery.Name = "cbImagery";
+            this.cbImagery.UseVisualStyleBackColor = true;
+            this.cbImagery.CheckedChanged += new EventHandler(this.cbImagery_CheckedChanged);
+            this.timer1.Enabled = true;
+            this.timer1.Interval = 0x2710;
+            this.timer1.Tick += new EventHandler(this.timer1_Tick);
+            resources.ApplyResources(this, "$this");
+            base.AutoScaleMode = AutoScaleMode.Font;
+            base.ControlBox = false;
+            base.Controls.Add(this.AppearancePanel);
+            base.FormBorderStyle = FormBorderStyle.None;
+            base.MaximizeBox = false;
+            base.MinimizeBox = false;
+            base.Name = "FormAppearance";
+            base.ShowIcon = false;
+            base.ShowInTaskbar = false;
+            this.AppearancePanel.ResumeLayout(false);
+            this.AppearancePanel.PerformLayout();
+            ((System.ComponentModel.ISupportInitialize) this.tbShadow).EndInit();
+            base.ResumeLayout(false);
+        }
+
+        private void AppearancePanel_MouseDown(object sender, MouseEventArgs e)
+        {
+        }
+
+        private unsafe void cwCities_Click(object sender, EventArgs e)
+        {
+            // With no config there is nowhere to store a colour, so the dialog is not shown at
+            // all.
+            if (this.config != null)
+            {
+                DialogResult result = this.colorDialog1.ShowDialog();
+                if (result == DialogResult.OK)
+                {
+                    Color color = this.colorDialog1.Color;
+                    this.cwCities.BackColor = color;
+                    // Sets the button colour first, because GetColor reads it back from BackColor
+                    // to fill the config floats; reversing these two lines would store the old
+                    // colour.
+                    this.GetColor(this.cwCities, (float*) (((void*) (((IntPtr) this.config) + 0x904))));
+                    this.freefall.Invalidate();
+                }
+            }
+        }
+
+        private unsafe void cwBoundaries_Click(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                DialogResult result = this.colorDialog1.ShowDialog();
+                if (result == DialogResult.OK)
+                {
+                    Color color = this.colorDialog1.Color;
+                    this.cwBoundaries.BackColor = color;
+                    this.GetColor(this.cwBoundaries, (float*) (((void*) (((IntPtr) this.config) + 0x874))));
+                    this.freefall.Invalidate();
+                }
+            }
+        }
+
+        private unsafe void cwCoastlines_Click(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                DialogResult result = this.colorDialog1.ShowDialog();
+                if (result == DialogResult.OK)
+                {
+                    Color color = this.colorDialog1.Color;
+                    this.cwCoastlines.BackColor = color;
+                    this.GetColor(this.cwCoastlines, (float*) (((void*) (((IntPtr) this.config) + 0x864))));
+                    this.freefall.Invalidate();
+                }
+            }
+        }
+
+        private unsafe void cwGrid_Click(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                DialogResult result = this.colorDialog1.ShowDialog();
+                if (result == DialogResult.OK)
+                {
+                    Color color = this.colorDialog1.Color;
+                    this.cwGrid.BackColor = color;
+                    this.GetColor(this.cwGrid, (float*) (((void*) (((IntPtr) this.config) + 0x84c))));
+                    this.freefall.Invalidate();
+                }
+            }
+        }
+
+        private unsafe void cwLinks_Click(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                DialogResult result = this.colorDialog1.ShowDialog();
+                if (result == DialogResult.OK)
+                {
+                    Color color = this.colorDialog1.Color;
+                    this.cwLinks.BackColor = color;
+                    this.GetColor(this.cwLinks, (float*) (((void*) (((IntPtr) this.config) + 0x8e4))));
+                    this.freefall.Invalidate();
+                }
+            }
+        }
+
+        private unsafe void cwNetwork_Click(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                DialogResult result = this.colorDialog1.ShowDialog();
+                if (result == DialogResult.OK)
+                {
+                    Color color = this.colorDialog1.Color;
+                    this.cwNetwork.BackColor = color;
+                    this.GetColor(this.cwNetwork, (float*) (((void*) (((IntPtr) this.config) + 0x8f4))));
+                    this.freefall.Invalidate();
+                }
+            }
+        }
+
+        private unsafe void tbShadow_Scroll(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                *((float*) (((void*) (((IntPtr) this.config) + 0x884)))) = ((float) this.tbShadow.Value) / 100f;
+                // Only the shadow setting requests a display reconfigure before the repaint;
+                // colour changes above only invalidate.
+                this.freefall.setReconfigureDisplay(1);
+                this.freefall.Invalidate();
+            }
+        }
+
+        private void timer1_Tick(object sender, EventArgs e)
+        {
+            // The timer fires once after 10000 ms (0x2710) and then turns itself off.
+            this.timer1.Enabled = false;
+        }
+
+        /// <summary>
+        /// When disposing, the components container, which owns timer1, is released first, and the
+        /// base class is disposed even if that throws. The finalizer path skips the managed
+        /// components.
+        /// </summary>
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+        {
+            if (b)
+            {
+                try
+                {
+                    this.DisposeComponents();
+                }
+                finally
+                {
+                    base.Dispose(true);
+                }
+            }
+            else
+            {
+                base.Dispose(false);
+            }
+        }
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using System.Threading;
+using System.Runtime.InteropServices;
+namespace FreefallExp
+{
+	public partial class OpenGL : Control
+	{
+		private unsafe HDC__* m_hDC;
+
+		private unsafe HGLRC__* m_hglrc;
+
+		protected int reconfigureDisplay;
+
+		/// <summary>
+		/// The window handle is created here so a device context can be taken for the control's
+		/// lifetime; a failure inside the try disposes the control.
+		/// </summary>
+		public unsafe OpenGL()
+		{
+			bool flag = false;
+			try
+			{
+				this.reconfigureDisplay = 0;
+				Module1.TextRenderInit();
+				IntPtr intPtr = base.Handle;
+				HDC__* ptr = Module1.GetDC((HWND__*)((void*)intPtr));
+				this.m_hDC = ptr;
+				if (ptr == null)
+				{
+					flag = true;
+				}
+				else
+				{
+					this.MySetPixelFormat(ptr);
+					flag = true;
+				}
+			}
+			finally
+			{
+				if (!flag)
+				{
+					base.Dispose(true);
+				}
+			}
+		}
+
+		public virtual void Render()
+		{
+			Module1.GLRenderScene(0);
+		}
+
+		public unsafe void SwapOpenGLBuffers()
+		{
+			Module1.SwapBuffers(this.m_hDC);
+		}
+
+		private void releaseTextRender()
+		{
+			Module1.TextRenderRelease();
+		}
+
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			base.OnPaint(e);
+			// Value 2 also reloads the cloud texture; any positive value reconfigures once, then
+			// high-resolution tiles load on a pool thread so painting is not blocked.
+			if (this.reconfigureDisplay == 2)
+			{
+				Module1.readCloudTexture(1);
+			}
+			if (this.reconfigureDisplay > 0)
+			{
+				Module1.ReconfigureDisplay(0);
+				this.reconfigureDisplay = 0;
+				ThreadPool.QueueUserWorkItem(OpenGL.LoadHRT);
+			}
+			this.Render();
+			this.SwapOpenGLBuffers();
+		}
+
+		/// <summary>
+		/// Left empty so the background is not erased before the OpenGL frame, which would flicker.
+		/// </summary>
+		protected override void OnPaintBackground(PaintEventArgs e)
+		{
+		}
+
+		protected override void OnResize(EventArgs e)
+		{
+			Size size = base.Size;
+			Size size2 = base.Size;
+			Module1.GLResize(0, size2.Width, size.Height);
+		}
+
+		public static void LoadHRT(object obj)
+		{
+			Module1.LoadHRTiles();
+		}
+
+		/// <summary>
+		/// Text rendering is released before the base disposes, and the finally runs base disposal
+		/// even if the release throws.
+		/// </summary>
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+		{
+			if (b)
+			{
+				try
+				{
+					this.releaseTextRender();
+				}
+				finally
+				{
+					base.Dispose(true);
+				}
+				return;
+			}
+			base.Dispose(false);
+		}
+	}
+}
