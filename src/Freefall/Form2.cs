@@ -1,4 +1,5 @@
 using Freefall.Properties;
+using System;
 using System.Drawing;
 using System.Linq;
 using System.Media;
@@ -32,7 +33,10 @@ namespace Freefall
             pfc.AddFontFile(path);
             // The font size scales with window area; 414050 is the reference area that gives size
             // 30.
-            System.Drawing.Font myFont = new System.Drawing.Font(pfc.Families[0], (float)(this.Height * this.Width/414050.0*30), FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            // Mono's libgdiplus cannot measure a PrivateFontCollection family, and a control that
+            // paints with it throws; there the same family is taken from the installed fonts.
+            FontFamily family = Type.GetType("Mono.Runtime") != null ? new FontFamily(pfc.Families[0].Name) : pfc.Families[0];
+            System.Drawing.Font myFont = new System.Drawing.Font(family, (float)(this.Height * this.Width/414050.0*30), FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
 
 
             // Add element: start button

@@ -1,5 +1,6 @@
 using NUnit.Framework;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Freefall.Classes
@@ -95,6 +96,75 @@ namespace Freefall.Classes
                 GameController.Update();
 
             Assert.AreNotEqual(firstValue, platform.GetPosition().X);
+        }
+            [Test]
+        public void PlatformsScrollUp()
+        {
+            GameController.Init(FormResolution, 1700);
+            GameController.AddPlatform(new PointF(0, FormResolution.Height), "grass");
+            Platform platform = GameController.Platforms[GameController.Platforms.Count - 1];
+            float firstY = platform.GetPosition().Y;
+
+            // The bird starts below the camera line, so each update pulls the shaft up.
+            GameController.Update();
+
+            Assert.Less(platform.GetPosition().Y, firstY);
+        }
+
+        [Test]
+        public void OnlyTheThreePlatformKindsExist()
+        {
+            new Platform(new PointF(0, 0), new Size(10, 10), "ice");
+            new Platform(new PointF(0, 0), new Size(10, 10), "grass");
+            new Platform(new PointF(0, 0), new Size(10, 10), "cloud");
+            Assert.Throws<System.ArgumentException>(() => new Platform(new PointF(0, 0), new Size(10, 10), "stone"));
+        }
+
+        [Test]
+        public void GameOverKeepsOnlyAHigherScore()
+        {
+            string stats = Application.StartupPath + "\\playerstats.txt";
+            System.IO.File.WriteAllText(stats, "5\n");
+            try
+            {
+                GameController.Init(FormResolution, 1700);
+                GameController.Score = 3;
+                GameController.Reset();
+                Assert.AreEqual("5", System.IO.File.ReadAllLines(stats)[0]);
+
+                GameController.Init(FormResolution, 1700);
+                GameController.Score = 8;
+                GameController.Reset();
+                Assert.AreEqual("8", System.IO.File.ReadAllLines(stats)[0]);
+            }
+            finally
+            {
+                // The file lies beside the test host, which is the program's folder here.
+                System.IO.File.Delete(stats);
+            }
+        }
+
+        [Test]
+        public void MenuShowsTheHighscore()
+        {
+            string stats = Application.StartupPath + "\\playerstats.txt";
+            System.IO.File.WriteAllText(stats, "12\n");
+            try
+            {
+                using (Form2 menu = new Form2())
+                {
+                    menu.Show();
+                    menu.Refresh();
+                    Application.DoEvents();
+                    Assert.That(menu.Controls.OfType<Label>().Single().Text, Is.EqualTo("12"));
+                    Assert.That(menu.Controls.OfType<Button>().Single().Text, Is.EqualTo("play"));
+                }
+            }
+            finally
+            {
+                // The file lies beside the test host, which is the program's folder here.
+                System.IO.File.Delete(stats);
+            }
         }
     }
 }
