@@ -465,6 +465,52 @@ namespace FreefallExp
 			this.Invalidate();
 		}
 
+		public void renderLabels()
+		{
+			Module1.RenderLabels(0);
+		}
+
+		public void RenderTime()
+		{
+			Module1.RenderTime(0);
+		}
+
+		public unsafe void importTLE()
+		{
+			OpenFileDialog openFileDialog = new OpenFileDialog();
+			openFileDialog.InitialDirectory = new string((sbyte*)((byte*)this.config + 4708));
+			openFileDialog.Filter = "TLE files (*.txt;*.tle)|*.txt;*.tle|All files (*.*)|*.*";
+			if (openFileDialog.ShowDialog() == DialogResult.OK)
+			{
+				this.importTLE(openFileDialog.FileName);
+			}
+		}
+
+		/// <summary>
+		/// The satellites of a TLE file come in as a new group; the satellite panel's groups and table
+		/// are refreshed. Returns the number added, or -1 after saying that the file could not be read.
+		/// </summary>
+		public unsafe int importTLE(string path)
+		{
+			IntPtr intPtr = Marshal.StringToHGlobalAnsi(path);
+			int added = Module1.ImportTLE(0, (sbyte*)intPtr.ToPointer());
+			Marshal.FreeHGlobal(intPtr);
+			if (added < 0)
+			{
+				MessageBox.Show(this.form, "Couldn't import satellites from " + path, "TLE Import Error");
+				return added;
+			}
+			if (this.formSats != null)
+			{
+				((FormSatellites)this.formSats).UpdateSatGroupList();
+				((FormSatellites)this.formSats).UpdateSatTable();
+			}
+			this.renderLabels();
+			this.setModified();
+			this.Invalidate();
+			return added;
+		}
+
 		public static void UpdateCloudCover(object obj)
 		{
 		}

@@ -46,6 +46,11 @@ namespace FreefallExp
 			}
 		}
 
+		private unsafe void MySetPixelFormat(HDC__* hdc)
+		{
+			this.m_hglrc = Module1.CreateContext(hdc);
+		}
+
 		public virtual void Render()
 		{
 			Module1.GLRenderScene(0);
