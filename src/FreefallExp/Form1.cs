@@ -1,5 +1,7 @@
 using System;
 using System.ComponentModel;
+using System.Configuration;
+using System.Diagnostics;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -1192,6 +1194,125 @@ namespace FreefallExp
 			{
 				formSatellites.initIconMenu();
 			}
+		}
+
+		public unsafe void UpdateToolbar()
+		{
+			// The combo's items are in the order of the speed menu's items, so the menu item whose
+			// Tag is the current speed gives the combo index.
+			int speed = *(int*)((byte*)Module1.GetConfig(0) + 2252);
+			ToolStripItemCollection dropDownItems = this.simulationSpeedToolStripMenuItem.DropDownItems;
+			for (int i = 0; i < dropDownItems.Count; i++)
+			{
+				if (Convert.ToInt32((string)dropDownItems[i].Tag) == speed)
+				{
+					this.puSpeed.SelectedIndex = i;
+					break;
+				}
+			}
+			int running = *(sbyte*)((byte*)Module1.GetSimulation(0) + 24);
+			this.Play.Checked = running != 0;
+			this.Pause.Checked = running == 0;
+			int perspective = *(int*)((byte*)Module1.GetView(0) + 24);
+			this.pSurface.Checked = perspective == 2;
+			this.pCenter.Checked = perspective == 0;
+			this.pSatellite.Checked = perspective == 1;
+		}
+
+		private unsafe void puSpeed_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			// Same as choosing the speed menu's item at this index.
+			int num = Convert.ToInt32((string)this.simulationSpeedToolStripMenuItem.DropDownItems[this.puSpeed.SelectedIndex].Tag);
+			*(int*)((byte*)Module1.GetConfig(0) + 2252) = num;
+			this.UpdateToolbar();
+			this.freefall.setSimulationTimerAndInterval();
+			Module1.ReconfigureSpeed(0);
+		}
+
+		private void newSimulationToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			this.promptSaveIfModified();
+			// The default simulation, with no path, so Save asks for one.
+			Module1.Reconfigure(0, 0);
+			this.openImpl();
+		}
+
+		private unsafe void saveSimulationAsToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			if (this.saveFileDialog1.ShowDialog() == DialogResult.OK)
+			{
+				IntPtr intPtr = Marshal.StringToHGlobalAnsi(this.saveFileDialog1.FileName);
+				sbyte* ptr = (sbyte*)intPtr.ToPointer();
+				// The chosen path becomes the current one, as Open does, and Save writes to it.
+				Module1.strncpy((sbyte*)((byte*)Module1.GetConfig(0) + 5732), ptr, 1024U);
+				Marshal.FreeHGlobal(intPtr);
+				this.saveSimulationToolStripMenuItem_Click(sender, e);
+			}
+		}
+
+		private void aboutFreefallToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			Welcome welcome = new Welcome();
+			welcome.setAbout(this.sWelcome);
+			this.answerWelcome(welcome.ShowDialog(this));
+		}
+
+		private void Help_Click(object sender, EventArgs e)
+		{
+			this.openPage("HelpPage");
+		}
+
+		private void Form1_Shown(object sender, EventArgs e)
+		{
+			if (this.sWelcome != 0)
+			{
+				this.welcome = new Welcome();
+				this.answerWelcome(this.welcome.ShowDialog(this));
+			}
+		}
+
+		/// <summary>
+		/// Register (OK) opens Preferences and Purchase (Yes) the purchase page; Run Demo and the
+		/// About dialog's OK (Cancel) go on.
+		/// </summary>
+		private void answerWelcome(DialogResult dialogResult)
+		{
+			if (dialogResult == DialogResult.OK)
+			{
+				this.preferencesToolStripMenuItem_Click(null, null);
+			}
+			else if (dialogResult == DialogResult.Yes)
+			{
+				this.openPage("PurchasePage");
+			}
+		}
+
+		/// <summary>
+		/// Opens the address held in the named setting in the browser. It goes to xdg-open, the
+		/// desktop's browser launcher: Mono's Process.Start does not open an address by itself.
+		/// </summary>
+		private void openPage(string setting)
+		{
+			Process.Start("xdg-open", ConfigurationManager.AppSettings[setting]);
+		}
+
+		private unsafe void Form1_FormClosing(object sender, FormClosingEventArgs e)
+		{
+			this.promptSaveIfModified();
+			iConfig* config = Module1.GetConfig(0);
+			// 0 by 0 makes the next start open maximized.
+			if (this.WindowState == FormWindowState.Maximized)
+			{
+				*(int*)((byte*)config + 2596) = 0;
+				*(int*)((byte*)config + 2600) = 0;
+			}
+			else
+			{
+				*(int*)((byte*)config + 2596) = this.Size.Width;
+				*(int*)((byte*)config + 2600) = this.Size.Height;
+			}
+			Module1.SavePreferences(0);
+			Module1.MPStop();
 		}
 
 		protected override void Dispose(bool disposing)
