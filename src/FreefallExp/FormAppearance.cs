@@ -409,6 +409,166 @@ namespace FreefallExp
             }
         }
 
+        public unsafe void UpdateAppearance()
+        {
+            if (this.config != null)
+            {
+                // Filling the controls fires their change handlers; the inhibit keeps them from
+                // marking the simulation modified.
+                this.freefall.inhibitConfigChanges(1);
+                this.SetChecked(this.cbImagery, this.config->showImagery);
+                // Without the "Day and night" entry the list starts at kind 1.
+                if (*((sbyte*) (((void*) (((IntPtr) this.config) + 0x247b)))) != 0)
+                {
+                    this.puImagery.SelectedIndex = this.config->imagery;
+                }
+                else
+                {
+                    this.puImagery.SelectedIndex = this.config->imagery - 1;
+                }
+                this.SetChecked(this.night, this.config->showNight);
+                this.SetChecked(this.coastlines, this.config->showCoastlines);
+                this.SetChecked(this.boundaries, this.config->showBoundaries);
+                this.SetChecked(this.cities, this.config->showCities);
+                this.SetChecked(this.time, this.config->showTime);
+                this.SetChecked(this.network, this.config->showNetwork);
+                this.SetChecked(this.grid, this.config->showGrid);
+                this.puGrid.SelectedIndex = Array.IndexOf(gridSpacings, this.config->gridSpacing);
+                this.SetChecked(this.links, this.config->showLinks);
+                this.tbShadow.Value = (int) Math.Round(*((float*) (((void*) (((IntPtr) this.config) + 0x884)))) * 100.0);
+                this.SetColor(this.cwGrid, (float*) (((void*) (((IntPtr) this.config) + 0x84c))));
+                this.SetColor(this.cwCoastlines, (float*) (((void*) (((IntPtr) this.config) + 0x864))));
+                this.SetColor(this.cwBoundaries, (float*) (((void*) (((IntPtr) this.config) + 0x874))));
+                this.SetColor(this.cwLinks, (float*) (((void*) (((IntPtr) this.config) + 0x8e4))));
+                this.SetColor(this.cwNetwork, (float*) (((void*) (((IntPtr) this.config) + 0x8f4))));
+                this.SetColor(this.cwCities, (float*) (((void*) (((IntPtr) this.config) + 0x904))));
+                this.freefall.inhibitConfigChanges(0);
+            }
+        }
+
+        // Grid spacing in degrees for each entry of puGrid.
+        private static readonly int[] gridSpacings = new int[] { 1, 2, 5, 10, 15, 30 };
+
+        private unsafe void cbImagery_CheckedChanged(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                this.config->showImagery = (sbyte) (this.cbImagery.Checked ? 1 : 0);
+                this.freefall.setReconfigureDisplay(1);
+                this.freefall.setModified();
+                this.freefall.Invalidate();
+            }
+        }
+
+        private unsafe void puImagery_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                int imagery = this.puImagery.SelectedIndex;
+                if (*((sbyte*) (((void*) (((IntPtr) this.config) + 0x247b)))) == 0)
+                {
+                    imagery++;
+                }
+                this.config->imagery = imagery;
+                // 2 also reloads the cloud texture for the new imagery.
+                this.freefall.setReconfigureDisplay(2);
+                this.freefall.setModified();
+                this.freefall.Invalidate();
+            }
+        }
+
+        private unsafe void night_CheckedChanged(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                this.config->showNight = (sbyte) (this.night.Checked ? 1 : 0);
+                this.freefall.setModified();
+                this.freefall.Invalidate();
+            }
+        }
+
+        private unsafe void coastlines_CheckedChanged(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                this.config->showCoastlines = (sbyte) (this.coastlines.Checked ? 1 : 0);
+                this.freefall.setModified();
+                this.freefall.Invalidate();
+            }
+        }
+
+        private unsafe void boundaries_CheckedChanged(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                this.config->showBoundaries = (sbyte) (this.boundaries.Checked ? 1 : 0);
+                this.freefall.setModified();
+                this.freefall.Invalidate();
+            }
+        }
+
+        private unsafe void cities_CheckedChanged(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                this.config->showCities = (sbyte) (this.cities.Checked ? 1 : 0);
+                this.freefall.setModified();
+                this.freefall.Invalidate();
+            }
+        }
+
+        private unsafe void time_CheckedChanged(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                this.config->showTime = (sbyte) (this.time.Checked ? 1 : 0);
+                this.freefall.RenderTime();
+                this.freefall.setModified();
+                this.freefall.Invalidate();
+            }
+        }
+
+        private unsafe void network_CheckedChanged(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                this.config->showNetwork = (sbyte) (this.network.Checked ? 1 : 0);
+                Module1.SetNetwork(0);
+                this.freefall.setModified();
+                this.freefall.Invalidate();
+            }
+        }
+
+        private unsafe void grid_CheckedChanged(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                this.config->showGrid = (sbyte) (this.grid.Checked ? 1 : 0);
+                this.freefall.setModified();
+                this.freefall.Invalidate();
+            }
+        }
+
+        private unsafe void puGrid_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if ((this.config != null) && (this.puGrid.SelectedIndex >= 0))
+            {
+                this.config->gridSpacing = gridSpacings[this.puGrid.SelectedIndex];
+                this.freefall.setModified();
+                this.freefall.Invalidate();
+            }
+        }
+
+        private unsafe void links_CheckedChanged(object sender, EventArgs e)
+        {
+            if (this.config != null)
+            {
+                this.config->showLinks = (sbyte) (this.links.Checked ? 1 : 0);
+                this.freefall.setModified();
+                this.freefall.Invalidate();
+            }
+        }
+
         private void timer1_Tick(object sender, EventArgs e)
         {
             // The timer fires once after 10000 ms (0x2710) and then turns itself off.

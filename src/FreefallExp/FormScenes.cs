@@ -237,6 +237,30 @@ namespace FreefallExp
 
 
 
+        private void btinsert_Click(object sender, EventArgs e)
+        {
+            // The current view becomes a new scene after the selected one, or at the end.
+            ListView.SelectedIndexCollection v = listView1.SelectedIndices;
+            int i = -1;
+            if (v.Count >= 1)
+            {
+                i = v[0] + 1;
+            }
+
+            Module1.InsertObservation(0, i);
+
+            freefall.setModified();
+
+            UpdateScenes();
+        }
+
+        private unsafe void updateTransitionText()
+        {
+            // The delay is in seconds, the duration in tenths of a second.
+            stDelay.Text = config->delayBetweenObservations.ToString() + " sec";
+            stDuration.Text = (config->durationBetweenObservations / 10.0).ToString() + " sec";
+        }
+
         private unsafe void btremove_Click(object sender, EventArgs e)
         {
             ListView.SelectedIndexCollection v = listView1.SelectedIndices;
