@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Drawing;
+using System.IO;
 
 namespace FreefallExp
 {
@@ -18,13 +19,16 @@ namespace FreefallExp
         private const sbyte Fuzzy = 2;
 
         /// <summary>
-        /// Option indices passed to ModifySelectedSatsChar/Int. They are not bit flags, so the gaps
-        /// (3, 5, 7) are not free to reuse without checking the native side.
+        /// Option indices passed to ModifySelectedSatsChar/Int. They are not bit flags; the gaps
+        /// (3, 5, 7) are the colours, set through ModifySelectedSatsColor.
         /// </summary>
         private const int SATELLITE_VISIBLE = 1;
         private const int USE_LARGE_SAT_ICON = 2;
+        private const int SATELLITE_COLOR = 3;
         private const int SATELLITE_HIDE_TAIL = 4;
+        private const int SATELLITE_TAIL_COLOR = 5;
         private const int SATELLITE_HIDE_FOOTPRINT = 6;
+        private const int SATELLITE_FOOTPRINT_COLOR = 7;
         private const int HIDE_LABEL = 8;
         private const int HIDE_SATELLITE_AXIS = 9;
         private const int HIDE_NETWORK = 10;
@@ -426,6 +430,7 @@ namespace FreefallExp
                             // The index is appended only when a row was added, which keeps the two
                             // lists aligned.
                             Module1.AEIntArrayAddElement(satellites, j);
+                            item.Checked = (m->visible != 0);
                         }
                     }
                 }
@@ -732,6 +737,157 @@ namespace FreefallExp
 
             freefall.setModified();
             freefall.Invalidate();
+        }
+
+        /// <summary>
+        /// Each check box shows the value the selected satellites share, indeterminate where they
+        /// differ or none is selected. Setting a box raises its handler, which writes the same value
+        /// back (Fuzzy leaves the option unchanged).
+        /// </summary>
+        public unsafe void UpdateSatPreferences()
+        {
+            sbyte v;
+
+            freefall.inhibitConfigChanges(1);
+
+            ShowOption(this.show, SATELLITE_VISIBLE);
+            ShowOption(this.footprint, SATELLITE_HIDE_FOOTPRINT);
+            ShowOption(this.tail, SATELLITE_HIDE_TAIL);
+            ShowOption(this.network, HIDE_NETWORK);
+            ShowOption(this.label, HIDE_LABEL);
+            ShowOption(this.axes, HIDE_SATELLITE_AXIS);
+            ShowOption(this.groundlinks, SATELLITE_HIDE_GROUND);
+            ShowOption(this.sensors, SATELLITE_HIDE_SENSORS);
+            ShowOption(this.orient, SATELLITE_ORIENT_AXES);
+
+            // Size 1..8 is index 0..7; no index when the sizes differ. The handler is held off
+            // meanwhile, since it would write index -1 back as size 0.
+            v = Module1.GetSelectedSatsChar(0, USE_LARGE_SAT_ICON);
+            this.puSize.SelectedIndexChanged -= this.puSize_SelectedIndexChanged;
+            this.puSize.SelectedIndex = (v < 0) ? -1 : v - 1;
+            this.puSize.SelectedIndexChanged += this.puSize_SelectedIndexChanged;
+
+            // The colour buttons show the first selected satellite's colours.
+            int n = Module1.GetNumSatellites(0);
+            iSatModel* satModels = Module1.GetSatModelElements(0);
+            for (int j = 0; j < n; j++)
+            {
+                iSatModel* m = satModels + j;
+                if (m->selected != 0)
+                {
+                    SetColor(this.cwColor, m->color);
+                    SetColor(this.cwTail, m->tailColor);
+                    SetColor(this.cwFootprint, m->footprintColor);
+                    break;
+                }
+            }
+
+            v = Module1.GetSelectedSatsChar(0, USE_SAT_ICON);
+            this.icon.Image = null;
+            foreach (ToolStripItem item in this.icon.DropDownItems)
+            {
+                if ((string)item.Tag == v.ToString()) this.icon.Image = item.Image;
+            }
+
+            freefall.inhibitConfigChanges(0);
+        }
+
+        /// <summary>
+        /// The box shows the value the selected satellites share; a zero mask makes it
+        /// indeterminate when they differ or none is selected.
+        /// </summary>
+        private void ShowOption(CheckBox cb, int option)
+        {
+            sbyte v = Module1.GetSelectedSatsChar(0, option);
+            SetOptionStateMask(cb, v, v < 0 ? 0 : 1);
+        }
+
+        /// <summary>
+        /// The two built-in icons, then one item per imported image in the icons folder, numbered
+        /// from 2 in file name order.
+        /// </summary>
+        public void initIconMenu()
+        {
+            this.icon.DropDownItems.Clear();
+            this.oneToolStripMenuItem.Tag = "0";
+            this.twoToolStripMenuItem.Tag = "1";
+            this.icon.DropDownItems.Add(this.oneToolStripMenuItem);
+            this.icon.DropDownItems.Add(this.twoToolStripMenuItem);
+
+            string folder = Module1.IconsFolder;
+            if (Directory.Exists(folder))
+            {
+                string[] files = Directory.GetFiles(folder);
+                Array.Sort(files, StringComparer.Ordinal);
+                for (int i = 0; i < files.Length; i++)
+                {
+                    ToolStripMenuItem item = new ToolStripMenuItem(Path.GetFileNameWithoutExtension(files[i]), IconImport.FromFile2(files[i]));
+                    item.Tag = (i + 2).ToString();
+                    this.icon.DropDownItems.Add(item);
+                }
+            }
+        }
+
+        private unsafe void listView1_ItemChecked(object sender, ItemCheckedEventArgs e)
+        {
+            if (ignoreChecks == 0)
+            {
+                // Row index to model index through the satellites array.
+                int j = satellites->elements[e.Item.Index];
+                (Module1.GetSatModelElements(0) + j)->visible = (sbyte)(e.Item.Checked ? 1 : 0);
+
+                freefall.setModified();
+                freefall.Invalidate();
+            }
+        }
+
+        private unsafe void listView1_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (listView1.SelectedIndices.Count > 0)
+            {
+                int j = satellites->elements[listView1.SelectedIndices[0]];
+
+                Module1.ClearSelection(0);
+                (Module1.GetSatModelElements(0) + j)->selected = 1;
+
+                UpdateSatPreferences();
+                freefall.Invalidate();
+            }
+        }
+
+        private void cwColor_Click(object sender, EventArgs e)
+        {
+            ChooseColor(cwColor, SATELLITE_COLOR);
+        }
+
+        private void cwTail_Click(object sender, EventArgs e)
+        {
+            ChooseColor(cwTail, SATELLITE_TAIL_COLOR);
+        }
+
+        private void cwFootprint_Click(object sender, EventArgs e)
+        {
+            ChooseColor(cwFootprint, SATELLITE_FOOTPRINT_COLOR);
+        }
+
+        /// <summary>
+        /// The colour chosen in the dialog goes to the button and, as the colour option given, to
+        /// the selected satellites.
+        /// </summary>
+        private unsafe void ChooseColor(System.Windows.Forms.Button b, int option)
+        {
+            colorDialog1.Color = b.BackColor;
+            if (colorDialog1.ShowDialog() == DialogResult.OK)
+            {
+                float* c = stackalloc float[3];
+                b.BackColor = colorDialog1.Color;
+                GetColor(b, c);
+
+                Module1.ModifySelectedSatsColor(0, option, c);
+
+                freefall.setModified();
+                freefall.Invalidate();
+            }
         }
 
         protected override void Dispose(bool disposing)

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
 using System.Drawing.Imaging;
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace FreefallExp
@@ -116,6 +117,59 @@ namespace FreefallExp
             ShowInTaskbar = false;
             panel1.ResumeLayout(false);
             ResumeLayout(false);
+        }
+
+        /// <summary>
+        /// Lists the images in the icons folder as large icons; each item's Name is its file path.
+        /// </summary>
+        private void InitIcons()
+        {
+            ImageList images = new ImageList();
+            images.ColorDepth = ColorDepth.Depth32Bit;
+            images.ImageSize = new Size(48, 48);
+            listView1.LargeImageList = images;
+            string folder = Module1.IconsFolder;
+            if (Directory.Exists(folder)) {
+                string[] files = Directory.GetFiles(folder);
+                Array.Sort(files, StringComparer.Ordinal);
+                foreach (string file in files) {
+                    images.Images.Add(FromFile2(file));
+                    listView1.Items.Add(file, Path.GetFileNameWithoutExtension(file), images.Images.Count - 1);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Copies the image into the icons folder and lists it. Returns the item's index, or -1 when
+        /// the file cannot be read as an image.
+        /// </summary>
+        private unsafe int addImage(sbyte* path)
+        {
+            string file = new string(path);
+            Image image;
+            try {
+                image = FromFile2(file);
+            } catch (Exception) {
+                return -1;
+            }
+            string folder = Module1.IconsFolder;
+            Directory.CreateDirectory(folder);
+            string copy = Path.Combine(folder, Path.GetFileName(file));
+            File.Copy(file, copy, true);
+            listView1.LargeImageList.Images.Add(image);
+            return listView1.Items.Add(copy, Path.GetFileNameWithoutExtension(copy), listView1.LargeImageList.Images.Count - 1).Index;
+        }
+
+        /// <summary>
+        /// Deletes the selected icon's file from the icons folder and its item from the list.
+        /// </summary>
+        private void btRemove_Click(object sender, EventArgs e)
+        {
+            if (listView1.SelectedItems.Count > 0) {
+                ListViewItem item = listView1.SelectedItems[0];
+                File.Delete(item.Name);
+                listView1.Items.Remove(item);
+            }
         }
 
         private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
