@@ -7,6 +7,7 @@ using System.Media;
 using System.Text;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
+using iFreefall = FreefallExp.Module1;
 
 namespace FreefallExp
 {
@@ -363,6 +364,181 @@ namespace FreefallExp
         private void listView1_ItemDrag(object sender, ItemDragEventArgs e)
         {
             listView1.DoDragDrop(e.Item, System.Windows.Forms.DragDropEffects.Move);
+        }
+
+        /// <summary>
+        /// After a simulation is loaded: the controls from config and the track list rebuilt from
+        /// the tracks that the load read.
+        /// </summary>
+        public unsafe void postLoad()
+        {
+            iConfig* config = iFreefall.GetConfig(0);
+            freefall.inhibitConfigChanges(1);
+            int mode = config->backgroundMode;
+            interrupt.Checked = config->interruptPlaylist != 0;
+            playlist.Checked = config->usePlaylist != 0;
+            if (playlist.Checked) {
+                AddPlaylists();
+            }
+            // The mode handler sets the enabling; it runs here also when the index stays the same.
+            if (comboBox1.SelectedIndex != mode) {
+                comboBox1.SelectedIndex = mode;
+            } else {
+                comboBox1_SelectedIndexChanged(comboBox1, EventArgs.Empty);
+            }
+            listView1.BeginUpdate();
+            listView1.Items.Clear();
+            iFreefall.AEArrayRemoveAllElements(tracks);
+            AEArray* loaded = iFreefall.MPGetTracks();
+            if (loaded != null) {
+                for (int i = 0; i < loaded->count; i++) {
+                    iFreefall.AEArrayAddElement(tracks, loaded->elements[i]);
+                    listView1.Items.Add(new string((sbyte*) loaded->elements[i] + 16));
+                }
+            }
+            listView1.EndUpdate();
+            freefall.inhibitConfigChanges(0);
+        }
+
+        /// <summary>
+        /// comboBox2 keeps its first entry, "Freefall Simulator", and gets the media library's
+        /// playlists after it; the one named in config is selected.
+        /// </summary>
+        private unsafe void AddPlaylists()
+        {
+            iConfig* config = iFreefall.GetConfig(0);
+            // Read first: removing the selected entry writes comboBox2's selection into config.
+            string chosen = new string(config->playlistName);
+            if (comboBox2.Items.Count == 0) {
+                comboBox2.Items.Add("Freefall Simulator");
+            }
+            while (comboBox2.Items.Count > 1) {
+                comboBox2.Items.RemoveAt(1);
+            }
+            int selected = 0;
+            foreach (string name in iFreefall.MLGetPlaylists()) {
+                int i = comboBox2.Items.Add(name);
+                if (name == chosen) {
+                    selected = i;
+                }
+            }
+            // Through -1 so that the handler runs for the final choice even when the index is the same.
+            comboBox2.SelectedIndex = -1;
+            comboBox2.SelectedIndex = selected;
+        }
+
+        /// <summary>
+        /// Stops the music while it plays; otherwise plays the chosen library playlist (mode 1 with
+        /// the playlist box on), else the checked tracks, or all of them when none is checked.
+        /// </summary>
+        private unsafe void play_Click(object sender, EventArgs e)
+        {
+            if (iFreefall.MPIsPlaying() != 0) {
+                iFreefall.MPStop();
+                play.Text = "Play selected music";
+                return;
+            }
+            // MPPlay takes the tracks' paths, so a list made here can go at once.
+            iConfig* config = iFreefall.GetConfig(0);
+            AEArray* list;
+            if (config->backgroundMode == 1 && playlist.Checked && comboBox2.SelectedIndex > 0) {
+                list = iFreefall.MLGetPlaylistTracks((string) comboBox2.SelectedItem);
+                iFreefall.MPPlay(list);
+                iFreefall.AEArrayRelease(list);
+            } else if (listView1.CheckedIndices.Count > 0) {
+                list = iFreefall.AEArrayCreate(listView1.CheckedIndices.Count);
+                foreach (int i in listView1.CheckedIndices) {
+                    iFreefall.AEArrayAddElement(list, tracks->elements[i]);
+                }
+                iFreefall.MPPlay(list);
+                iFreefall.AEArrayRelease(list);
+            } else {
+                iFreefall.MPPlay(tracks);
+            }
+            play.Text = "Stop music";
+        }
+
+        private unsafe void btRemove_Click(object sender, EventArgs e)
+        {
+            if (listView1.SelectedIndices.Count > 0) {
+                int i = listView1.SelectedIndices[0];
+                listView1.Items.RemoveAt(i);
+                iFreefall.AEArrayRemoveElementAt(tracks, i);
+                freefall.setModified();
+            }
+        }
+
+        /// <summary>
+        /// The chosen playlist's name goes into config; "Freefall Simulator" (index 0) stores "".
+        /// </summary>
+        private unsafe void comboBox2_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            iConfig* config = iFreefall.GetConfig(0);
+            // The constructor's lone first entry (before AddPlaylists) and the passing -1 while
+            // AddPlaylists refills the combo say nothing about the chosen playlist.
+            if (comboBox2.Items.Count < 2 || comboBox2.SelectedIndex < 0) {
+                return;
+            }
+            if (comboBox2.SelectedIndex > 0) {
+                IntPtr ptr = Marshal.StringToHGlobalAnsi((string) comboBox2.SelectedItem);
+                iFreefall.strncpy(config->playlistName, (sbyte*) ptr.ToPointer(), 255u);
+                Marshal.FreeHGlobal(ptr);
+            } else {
+                config->playlistName[0] = 0;
+            }
+            freefall.setModified();
+        }
+
+        /// <summary>
+        /// Dropped files become tracks as in btAdd_Click; an item dragged within the list moves to
+        /// the position of the item it is dropped on (the end when dropped below the items).
+        /// </summary>
+        private unsafe void listView1_DragDrop(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetDataPresent("FileDrop")) {
+                string[] files = (string[]) e.Data.GetData("FileDrop");
+                listView1.SuspendLayout();
+                for (int i = 0; i < files.Length; i++) {
+                    IntPtr ptr = Marshal.StringToHGlobalAnsi(files[i]);
+                    TrackInfo* track = iFreefall.MPCreateTrackWithUrl((sbyte*) ptr.ToPointer());
+                    if (track != null) {
+                        iFreefall.AEArrayAddElement(tracks, (void*) track);
+                        listView1.Items.Add(new string((sbyte*) track + 16));
+                    }
+                    Marshal.FreeHGlobal(ptr);
+                }
+                listView1.ResumeLayout(false);
+                freefall.setModified();
+            } else if (e.Data.GetDataPresent("System.Windows.Forms.ListViewItem")) {
+                ListViewItem item = (ListViewItem) e.Data.GetData("System.Windows.Forms.ListViewItem");
+                Point p = listView1.PointToClient(new Point(e.X, e.Y));
+                ListViewItem target = listView1.GetItemAt(p.X, p.Y);
+                int from = item.Index;
+                int to = (target != null) ? target.Index : listView1.Items.Count - 1;
+                if (from != to) {
+                    void* track = tracks->elements[from];
+                    iFreefall.AEArrayRemoveElementAt(tracks, from);
+                    iFreefall.AEArrayInsertElementAt(tracks, to, track);
+                    listView1.Items.RemoveAt(from);
+                    listView1.Items.Insert(to, item);
+                    freefall.setModified();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The edited label becomes the track's display name (ANSI, at byte offset 16). A cancelled
+        /// edit gives a null label and changes nothing.
+        /// </summary>
+        private unsafe void listView1_AfterLabelEdit(object sender, LabelEditEventArgs e)
+        {
+            if (e.Label != null) {
+                TrackInfo* track = (TrackInfo*) tracks->elements[e.Item];
+                IntPtr ptr = Marshal.StringToHGlobalAnsi(e.Label);
+                iFreefall.strncpy((sbyte*) track + 16, (sbyte*) ptr.ToPointer(), 255u);
+                Marshal.FreeHGlobal(ptr);
+                freefall.setModified();
+            }
         }
 
     }

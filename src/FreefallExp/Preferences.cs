@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.Data;
 using System.Drawing;
+using System.IO;
+using System.Net;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
@@ -428,6 +432,194 @@ namespace FreefallExp
 				proxyHost.Enabled = false;
 				proxyPort.Enabled = false;
 				btDetectProxy.Enabled = false;
+			}
+		}
+
+		/// <summary>
+		/// Every control from the config, before the dialog is shown.
+		/// </summary>
+		public void initControls()
+		{
+			sn1.Text = "";
+			sn2.Text = "";
+			sn3.Text = "";
+			sn4.Text = "";
+			initSimulation();
+			unsafe
+			{
+				iConfig* config = Module1.GetConfig(0);
+				puResolution.SelectedIndex = config->resolution;
+				puAnimation.SelectedIndex = config->animation;
+				cbAntialias.Checked = config->antialias != 0;
+				username.Text = new string(config->username);
+				password.Text = new string(config->password);
+				cbRemember.Checked = config->rememberAccount != 0;
+				btUseProxy.Checked = config->useProxy != 0;
+				proxyHost.Text = new string(config->proxyHost);
+				proxyPort.Text = (config->proxyPort != 0) ? config->proxyPort.ToString() : "";
+			}
+			// The proxy fields follow the check box also when its state did not change.
+			btUseProxy_CheckedChanged(btUseProxy, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// The controls back into the config, then the preferences file written. The password is
+		/// kept only when it is to be remembered.
+		/// </summary>
+		private void acceptControls()
+		{
+			unsafe
+			{
+				iConfig* config = Module1.GetConfig(0);
+				config->resolution = puResolution.SelectedIndex;
+				config->animation = puAnimation.SelectedIndex;
+				config->antialias = (sbyte)(cbAntialias.Checked ? 1 : 0);
+				copyString(config->username, username.Text, 128u);
+				copyString(config->password, cbRemember.Checked ? password.Text : "", 128u);
+				config->rememberAccount = (sbyte)(cbRemember.Checked ? 1 : 0);
+				config->useProxy = (sbyte)(btUseProxy.Checked ? 1 : 0);
+				copyString(config->proxyHost, proxyHost.Text, 256u);
+				int port;
+				int.TryParse(proxyPort.Text, out port);
+				config->proxyPort = port;
+			}
+			Module1.SavePreferences(0);
+		}
+
+		/// <summary>
+		/// strncpy of an unmanaged ANSI copy of the text, leaving room for the closing zero.
+		/// </summary>
+		private unsafe void copyString(sbyte* dst, string text, uint size)
+		{
+			sbyte* ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(text);
+			Module1.strncpy(dst, ptr, size - 1);
+			dst[size - 1] = 0;
+			Marshal.FreeHGlobal(new IntPtr((void*)ptr));
+		}
+
+		/// <summary>
+		/// The simulation combo shows the file name of the startup simulation, or the default one
+		/// when none is set.
+		/// </summary>
+		private void initSimulation()
+		{
+			string path;
+			unsafe
+			{
+				path = new string((sbyte*)((byte*)Module1.GetConfig(0) + 6756));
+			}
+			simulation.Items.Clear();
+			if (path.Length == 0)
+			{
+				simulation.Items.Add("Default simulation");
+			}
+			else
+			{
+				simulation.Items.Add(Path.GetFileName(path));
+			}
+			simulation.SelectedIndex = 0;
+		}
+
+		private void btRegister_Click(object sender, EventArgs e)
+		{
+			string serial = sn1.Text + "-" + sn2.Text + "-" + sn3.Text + "-" + sn4.Text;
+			int registered;
+			unsafe
+			{
+				sbyte* ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(serial);
+				registered = Module1.RegisterSerial(ptr);
+				Marshal.FreeHGlobal(new IntPtr((void*)ptr));
+			}
+			if (registered == 0)
+			{
+				failures++;
+				MessageBox.Show(this, "The serial number " + serial + " was not accepted.", "Registration failed");
+			}
+		}
+
+		/// <summary>
+		/// A web client that goes through the proxy of the Proxy box when it is on, else direct.
+		/// </summary>
+		private WebClient createWebClient()
+		{
+			WebClient client = new WebClient();
+			client.Proxy = null;
+			if (btUseProxy.Checked)
+			{
+				client.Proxy = new WebProxy(proxyHost.Text, int.Parse(proxyPort.Text));
+			}
+			return client;
+		}
+
+		/// <summary>
+		/// Downloads the satellite data with the account into a temporary file named as on the
+		/// server, and imports it as a TLE file.
+		/// </summary>
+		private void btUpdate_Click(object sender, EventArgs e)
+		{
+			string address = ConfigurationManager.AppSettings["DataServer"];
+			try
+			{
+				string folder = Path.Combine(Path.GetTempPath(), "FreefallExp");
+				Directory.CreateDirectory(folder);
+				string path = Path.Combine(folder, Path.GetFileName(new Uri(address).LocalPath));
+				using (WebClient client = createWebClient())
+				{
+					client.Credentials = new NetworkCredential(username.Text, password.Text);
+					client.DownloadFile(address, path);
+				}
+				freefall.importTLE(path);
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(this, "Couldn't download the satellite data from " + address + ":\n\n" + ex.Message, "Update failed");
+			}
+		}
+
+		/// <summary>
+		/// Asks the update server for the newest version and says whether this one is current.
+		/// </summary>
+		private void softwareUpdate_Click(object sender, EventArgs e)
+		{
+			string address = ConfigurationManager.AppSettings["UpdateServer"];
+			try
+			{
+				Version newest;
+				using (WebClient client = createWebClient())
+				{
+					newest = new Version(client.DownloadString(address).Trim());
+				}
+				Version current = Assembly.GetExecutingAssembly().GetName().Version;
+				if (newest > current)
+				{
+					MessageBox.Show(this, "A newer version of Freefall (" + newest + ") is available. This is version " + current + ".", "Software Update available");
+				}
+				else
+				{
+					MessageBox.Show(this, "This version of Freefall (" + current + ") is current.", "Software Update");
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(this, "Couldn't reach the update server " + address + ":\n\n" + ex.Message, "Software Update failed");
+			}
+		}
+
+		/// <summary>
+		/// The system's proxy for web addresses goes into the host and port fields.
+		/// </summary>
+		private void btDetectProxy_Click(object sender, EventArgs e)
+		{
+			Uri address = new Uri("http://www.example.com/");
+			Uri proxy = WebRequest.GetSystemWebProxy().GetProxy(address);
+			if (proxy != null && proxy != address)
+			{
+				proxyHost.Text = proxy.Host;
+				proxyPort.Text = proxy.Port.ToString();
+			}
+			else
+			{
+				MessageBox.Show(this, "No proxy is set on this computer.", "Proxy");
 			}
 		}
 
