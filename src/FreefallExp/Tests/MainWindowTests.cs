@@ -237,5 +237,77 @@ namespace FreefallExp
 			}
 			Assert.AreEqual(ConfigurationManager.AppSettings["HelpPage"], File.ReadAllText(got).Trim());
 		}
+			[Test]
+		public void EachPanelOpensFromTheViewMenu()
+		{
+			SplitContainer split = Get<SplitContainer>("splitContainer1");
+			string[] panels = { "Scenes", "Music", "Satellites", "Cities", "Info", "Appearance" };
+			foreach (string panel in panels)
+			{
+				TestUtil.Invoke(main, panel + "_Click");
+				Assert.AreEqual("Form" + panel, split.Panel1.Controls[0].Name);
+				Assert.IsTrue(Get<ToolStripButton>(panel).Checked);
+			}
+			Assert.Greater(TestUtil.Get<ListView>(Get<FormCities>("formCities"), "listView1").Items.Count, 10);
+		}
+
+		[Test]
+		public void ClickOnASatelliteSelectsItAndInfoShowsIt()
+		{
+			TestUtil.Invoke(main, "Info_Click");
+			Freefall view = Get<Freefall>("freefall");
+			int height = view.ClientSize.Height;
+			iSatModel* sats = Module1.GetSatModelElements(0);
+			for (int j = 0; j < Module1.GetNumSatellites(0); j++)
+			{
+				float x, y;
+				if (Module1.Project(sats + j, out x, out y))
+				{
+					TestUtil.Invoke(view, "mouseDown", view, new MouseEventArgs(MouseButtons.Left, 1, (int)x, height - (int)y, 0));
+					Assert.AreEqual(1, Module1.GetNumSelectedSatellites(0));
+					Assert.AreEqual(1, sats[j].selected);
+					Assert.AreEqual(new string(sats[j].modelName), TestUtil.Get<Label>(Get<FormInfo>("formInfo"), "stName").Text);
+					return;
+				}
+			}
+			Assert.Fail("no satellite in view");
+		}
+
+		[Test]
+		public void DragWheelAndCtrlDragMoveTheView()
+		{
+			Freefall view = Get<Freefall>("freefall");
+			iView* v = Module1.GetView(0);
+			float cy = v->cy, sy = v->sy, tx = v->tx;
+			TestUtil.Invoke(view, "mouseDown", view, new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
+			TestUtil.Invoke(view, "mouseMove", view, new MouseEventArgs(MouseButtons.Left, 1, 51, 1, 0));
+			TestUtil.Invoke(view, "mouseUp", view, new MouseEventArgs(MouseButtons.Left, 1, 51, 1, 0));
+			Assert.AreNotEqual(cy, v->cy);
+
+			TestUtil.Invoke(view, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120));
+			Assert.AreEqual(sy / 1.12f, v->sy, 1e-6);
+
+			// Ctrl held at the press makes the drag a translation.
+			typeof(Freefall).GetField("inTrans", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(view, 1);
+			TestUtil.Invoke(view, "mouseMove", view, new MouseEventArgs(MouseButtons.Left, 1, 81, 1, 0));
+			Assert.Greater(v->tx, tx);
+		}
+
+		[Test]
+		public void TransitionSceneTakesTheNextScene()
+		{
+			TestUtil.Invoke(main, "transitionSceneToolStripMenuItem_Click");
+			Assert.AreEqual(1, Module1.GetCurrentObservation(0));
+			Assert.AreEqual(2, Module1.GetView(0)->perspective);
+			Assert.IsTrue(Get<ToolStripButton>("pSurface").Checked);
+		}
+
+		[Test]
+		public void AboutShowsTheAboutDialog()
+		{
+			string seen = TestUtil.AnswerDialogs(() => TestUtil.Invoke(main, "aboutFreefallToolStripMenuItem_Click"), DialogResult.Cancel);
+			StringAssert.StartsWith("About Freefall", seen);
+			Assert.IsNull(Get<Preferences>("prefs"));
+		}
 	}
 }
