@@ -74,9 +74,7 @@ namespace FreefallExp
 
         public unsafe void UpdateInfo()
         {
-            // surrogateClock counts simulated seconds since 1970 in UTC.
-            long clock = Module1.GetSimulation(0)->surrogateClock;
-            stTime.Text = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(clock).ToString("yyyy-MM-dd HH:mm:ss") + " UTC";
+            stTime.Text = Module1.TimeText(Module1.GetSimulation(0)->surrogateClock);
 
             iSatModel* sat = null;
             if (Module1.GetNumSelectedSatellites(0) == 1)

@@ -377,6 +377,12 @@ namespace FreefallExp
 			m->altitude = r - EarthRadius;
 		}
 
+		/// <summary>The simulation time as the view and the Info panel show it.</summary>
+		public static string TimeText(long clock)
+		{
+			return Epoch1970.AddSeconds(clock).ToString("yyyy-MM-dd HH:mm:ss") + " UTC";
+		}
+
 		/// <summary>Greenwich mean sidereal angle in radians.</summary>
 		static double Gmst(double t)
 		{

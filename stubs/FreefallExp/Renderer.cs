@@ -103,7 +103,7 @@ namespace FreefallExp
 
 		public static void RenderTime(int i)
 		{
-			timeText = Epoch1970.AddSeconds(GetSimulation(0)->surrogateClock).ToString("yyyy-MM-dd HH:mm:ss") + " UTC";
+			timeText = TimeText(GetSimulation(0)->surrogateClock);
 		}
 
 		public static void RenderLabels(int i)
