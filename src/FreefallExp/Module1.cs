@@ -401,9 +401,8 @@ namespace FreefallExp
 		{
 			double x, y, z;
 			World(m, out x, out y, out z);
-			bool hidden;
 			Rotate(ref x, ref y, ref z);
-			hidden = z < 0 && x * x + y * y < EarthRadius * EarthRadius;
+			bool hidden = z < 0 && x * x + y * y < EarthRadius * EarthRadius;
 			if (view->perspective == 1 && view->lockedOn >= 0 && view->lockedOn < numSats)
 			{
 				double lx, ly, lz;
@@ -787,11 +786,6 @@ namespace FreefallExp
 		{
 			Marshal.FreeHGlobal(observations[index].name);
 			observations[index].name = NewString(new string(name));
-		}
-
-		public static int GetCurrentObservation(int i)
-		{
-			return currentObservation;
 		}
 
 		public static void RemoveObservation(int i, int index)

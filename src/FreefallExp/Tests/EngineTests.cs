@@ -184,7 +184,6 @@ namespace FreefallExp
 			iView* view = Module1.GetView(0);
 			config->durationBetweenObservations = 1;
 			Module1.Transition(0, -1);
-			Assert.AreEqual(1, Module1.GetCurrentObservation(0));
 			System.Threading.Thread.Sleep(150);
 			Module1.step(0);
 			Assert.AreEqual(0f, view->cx);

@@ -297,7 +297,6 @@ namespace FreefallExp
 		public void TransitionSceneTakesTheNextScene()
 		{
 			TestUtil.Invoke(main, "transitionSceneToolStripMenuItem_Click");
-			Assert.AreEqual(1, Module1.GetCurrentObservation(0));
 			Assert.AreEqual(2, Module1.GetView(0)->perspective);
 			Assert.IsTrue(Get<ToolStripButton>("pSurface").Checked);
 		}
