@@ -139,7 +139,8 @@ namespace Freefall.Classes
             }
             finally
             {
-                // The file lies beside the test host, which is the program's folder here.
+                // The game keeps the file in Application.StartupPath, the test host's folder under
+                // dotnet test, so each test writes its own and removes it.
                 System.IO.File.Delete(stats);
             }
         }
@@ -162,7 +163,8 @@ namespace Freefall.Classes
             }
             finally
             {
-                // The file lies beside the test host, which is the program's folder here.
+                // The game keeps the file in Application.StartupPath, the test host's folder under
+                // dotnet test, so each test writes its own and removes it.
                 System.IO.File.Delete(stats);
             }
         }

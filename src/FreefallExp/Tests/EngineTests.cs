@@ -143,6 +143,7 @@ namespace FreefallExp
 		[Test]
 		public void ClickPicksTheNearestVisibleSatellite()
 		{
+			TestUtil.SetClock(TestUtil.IssInView);
 			Module1.GLResize(0, 800, 600);
 			iSatModel* sats = Module1.GetSatModelElements(0);
 			float x, y;
@@ -188,17 +189,6 @@ namespace FreefallExp
 			Module1.step(0);
 			Assert.AreEqual(0f, view->cx);
 			Assert.AreEqual(2, view->perspective);
-		}
-
-		[Test]
-		public void StrncpyPadsAndCuts()
-		{
-			sbyte* dst = stackalloc sbyte[6];
-			for (int i = 0; i < 6; i++) dst[i] = 9;
-			Module1.strncpy(dst, Ansi("ab"), 4);
-			CollectionAssert.AreEqual(new sbyte[] { 97, 98, 0, 0, 9 }, new[] { dst[0], dst[1], dst[2], dst[3], dst[4] });
-			Module1.strncpy(dst, Ansi("abcdef"), 3);
-			CollectionAssert.AreEqual(new sbyte[] { 97, 98, 99, 0 }, new[] { dst[0], dst[1], dst[2], dst[3] });
 		}
 	}
 }

@@ -255,6 +255,8 @@ namespace FreefallExp
 		public void ClickOnASatelliteSelectsItAndInfoShowsIt()
 		{
 			TestUtil.Invoke(main, "Info_Click");
+			TestUtil.SetClock(TestUtil.IssInView);
+			main.Size = new Size(1000, 700);
 			Freefall view = Get<Freefall>("freefall");
 			int height = view.ClientSize.Height;
 			iSatModel* sats = Module1.GetSatModelElements(0);

@@ -356,8 +356,15 @@ namespace FreefallExp
 		{
 			Set(config->username, "ada", 128);
 			Preferences prefs = Prefs();
-			C<TextBox>(prefs, "username").Text = "changed";
-			TestUtil.AnswerDialogs(() => prefs.ShowDialog(), DialogResult.Cancel);
+			prefs.Shown += (s, e) =>
+			{
+				C<TextBox>(prefs, "username").Text = "changed";
+				C<Button>(prefs, "cancel").PerformClick();
+			};
+			DialogResult result = DialogResult.None;
+			// The dialog left open is closed with Abort, which fails the test.
+			TestUtil.AnswerDialogs(() => result = prefs.ShowDialog(), DialogResult.Abort);
+			Assert.AreEqual(DialogResult.Cancel, result);
 			Assert.AreEqual("ada", Text(config->username));
 		}
 

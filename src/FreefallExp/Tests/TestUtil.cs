@@ -43,6 +43,20 @@ namespace FreefallExp
 			}
 		}
 
+		/// <summary>2026-01-01 00:30 UTC, when the ISS is in view in the "Whole Earth" scene.</summary>
+		public const long IssInView = 1767227400;
+
+		/// <summary>
+		/// The simulation clock set and every satellite moved to it, so that what is in view does
+		/// not hang on the hour the tests run at.
+		/// </summary>
+		public static unsafe void SetClock(long clock)
+		{
+			Module1.GetSimulation(0)->surrogateClock = clock;
+			Module1.GetConfig(0)->julianDay = clock;
+			Module1.step(0);
+		}
+
 		public static T Get<T>(object target, string field)
 		{
 			return (T)target.GetType().GetField(field, Any).GetValue(target);
