@@ -969,6 +969,7 @@ namespace FreefallExp
 			FormSatellites formSatellites = this.formSatellites;
 			if (formSatellites != null)
 			{
+				formSatellites.UpdateSatGroupList();
 				formSatellites.UpdateSatTable();
 				this.formSatellites.UpdateSatPreferences();
 			}

@@ -188,6 +188,7 @@ namespace FreefallExp
 		static int findPosition = -1;
 		static AEArray* loadedTracks;
 		static AEArray* savedTracks;
+		static string simulationFile = "";
 
 		/// <summary>The program's folder, where the default simulation and the cities list lie.</summary>
 		public static string ProgramFolder = Path.GetDirectoryName(typeof(Module1).Assembly.Location);
@@ -685,6 +686,7 @@ namespace FreefallExp
 			}
 			m->hasRecord = 1;
 			m->visible = 1;
+			m->group = -1;
 			m->options[USE_LARGE_SAT_ICON] = 3;
 			m->color[0] = 1;
 			m->color[1] = 1;
@@ -752,15 +754,15 @@ namespace FreefallExp
 					continue;
 				}
 				string name = k > 0 && !lines[k - 1].StartsWith("2 ") ? lines[k - 1].Trim() : line1.Substring(2, 5).Trim();
-				if (group < 0)
-				{
-					group = AddGroup(Path.GetFileNameWithoutExtension(file));
-				}
 				iSatModel* m = AddSatellite();
 				if (!SetTLE(m, name, line1, line2))
 				{
 					numSats--;
 					continue;
+				}
+				if (group < 0)
+				{
+					group = AddGroup(Path.GetFileNameWithoutExtension(file));
 				}
 				m->group = group;
 				Propagate(m, config->julianDay);
@@ -897,6 +899,7 @@ namespace FreefallExp
 			{
 				return -1;
 			}
+			simulationFile = new string(config->simulationPath);
 			return 0;
 		}
 
@@ -916,32 +919,28 @@ namespace FreefallExp
 			}
 			catch (Exception)
 			{
-				return -1;
+				return Unreadable();
 			}
 			if (lines.Length == 0 || lines[0] != "FreefallSimulation 1")
 			{
-				return -1;
+				return Unreadable();
 			}
-			if (load == 0)
-			{
-				*config->simulationPath = 0;
-			}
+			// The file is read into new satellites, groups, scenes and tracks; the current ones
+			// are let go only once it has all been read, and are put back when it cannot be.
+			iConfig oldConfig = *config;
+			iView oldView = *view;
+			iSatModel* oldSats = satModels;
+			int oldNumSats = numSats;
+			int oldCapacity = satCapacity;
+			List<IntPtr> oldGroups = groupNames;
+			List<Observation> oldObservations = observations;
+			List<IntPtr> tracks = new List<IntPtr>();
 			SetSimulationDefaults();
+			satModels = null;
 			numSats = 0;
-			foreach (IntPtr g in groupNames)
-			{
-				Marshal.FreeHGlobal(g);
-			}
-			groupNames.Clear();
-			foreach (Observation o in observations)
-			{
-				Marshal.FreeHGlobal(o.name);
-			}
-			observations.Clear();
-			currentObservation = 0;
-			transitionTarget = -1;
-			AEArrayRemoveAllElements(loadedTracks);
-			savedTracks = loadedTracks;
+			satCapacity = 0;
+			groupNames = new List<IntPtr>();
+			observations = new List<Observation>();
 
 			iSatModel* m = null;
 			Observation scene = null;
@@ -984,7 +983,7 @@ namespace FreefallExp
 							track = (TrackInfo*)Alloc(sizeof(TrackInfo));
 							SetString(track->path, value, 1024);
 							SetString(track->name, Path.GetFileNameWithoutExtension(value), 256);
-							AEArrayAddElement(loadedTracks, track);
+							tracks.Add((IntPtr)track);
 							break;
 						case "trackname":
 							SetString(track->name, value, 256);
@@ -1010,11 +1009,69 @@ namespace FreefallExp
 			}
 			catch (Exception)
 			{
-				return -1;
+				Release(satModels, groupNames, observations);
+				foreach (IntPtr t in tracks)
+				{
+					Marshal.FreeHGlobal(t);
+				}
+				*config = oldConfig;
+				*view = oldView;
+				satModels = oldSats;
+				numSats = oldNumSats;
+				satCapacity = oldCapacity;
+				groupNames = oldGroups;
+				observations = oldObservations;
+				return Unreadable();
 			}
+			Release(oldSats, oldGroups, oldObservations);
+			// A satellite read without a group line belongs to the group named after the file, as
+			// an imported one does.
+			for (int j = 0; j < numSats; j++)
+			{
+				if (satModels[j].group < 0)
+				{
+					satModels[j].group = AddGroup(Path.GetFileNameWithoutExtension(file));
+				}
+			}
+			if (load == 0)
+			{
+				*config->simulationPath = 0;
+			}
+			simulationFile = new string(config->simulationPath);
+			currentObservation = 0;
+			transitionTarget = -1;
+			AEArrayRemoveAllElements(loadedTracks);
+			foreach (IntPtr t in tracks)
+			{
+				AEArrayAddElement(loadedTracks, t.ToPointer());
+			}
+			savedTracks = loadedTracks;
 			step(0);
 			TransitionImmediately(0, 0);
 			return 0;
+		}
+
+		/// <summary>Puts back the path of the simulation that is still open; -1.</summary>
+		static int Unreadable()
+		{
+			SetString(config->simulationPath, simulationFile, 1024);
+			return -1;
+		}
+
+		static void Release(iSatModel* sats, List<IntPtr> groups, List<Observation> scenes)
+		{
+			if (sats != null)
+			{
+				Marshal.FreeHGlobal((IntPtr)sats);
+			}
+			foreach (IntPtr g in groups)
+			{
+				Marshal.FreeHGlobal(g);
+			}
+			foreach (Observation o in scenes)
+			{
+				Marshal.FreeHGlobal(o.name);
+			}
 		}
 
 		static void SetSimulationDefaults()

@@ -109,12 +109,41 @@ namespace FreefallExp
 		}
 
 		[Test]
-		public void UnreadableSimulationLeavesTheCurrentOne()
+		public void UnreadableSimulationLeavesTheCurrentOneAndItsPath()
 		{
 			iConfig* config = Module1.GetConfig(0);
+			string saved = TempFile("saved.ffs", "");
+			Module1.strncpy(config->simulationPath, Ansi(saved), 1024);
+			Assert.AreEqual(0, Module1.SaveThemes(0, config->simulationPath));
 			Module1.strncpy(config->simulationPath, Ansi(TempFile("bad.ffs", "not a simulation\n")), 1024);
 			Assert.AreEqual(-1, Module1.Reconfigure(0, 1));
 			Assert.AreEqual(3, Module1.GetNumSatellites(0));
+			Assert.AreEqual(saved, new string(config->simulationPath));
+		}
+
+		[Test]
+		public void BadLineFurtherOnLeavesTheCurrentSimulation()
+		{
+			iConfig* config = Module1.GetConfig(0);
+			Module1.strncpy(config->simulationPath, Ansi(TempFile("bad.ffs", "FreefallSimulation 1\nshowGrid yes\n")), 1024);
+			Assert.AreEqual(-1, Module1.Reconfigure(0, 1));
+			Assert.AreEqual(3, Module1.GetNumSatellites(0));
+			Assert.AreEqual(2, Module1.GetNumSatGroups(0));
+			Assert.AreEqual(2, Module1.GetNumObservations(0));
+			Assert.AreEqual("ISS (ZARYA)", new string(Module1.GetSatModelElements(0)->modelName));
+		}
+
+		[Test]
+		public void SatelliteWithoutGroupLineJoinsTheFilesGroup()
+		{
+			iConfig* config = Module1.GetConfig(0);
+			string[] tle = Tle.Split('\n');
+			string path = TempFile("nogroup.ffs", "FreefallSimulation 1\nsatellite LONE\ntle1 " + tle[1] + "\ntle2 " + tle[2] + "\n");
+			Module1.strncpy(config->simulationPath, Ansi(path), 1024);
+			Assert.AreEqual(0, Module1.Reconfigure(0, 1));
+			iSatModel* sat = Module1.GetSatModelElements(0);
+			Assert.AreEqual(Path.GetFileNameWithoutExtension(path), new string(Module1.GetSatGroupName(0, sat->group)));
+			Assert.AreEqual(0, Module1.SaveThemes(0, config->simulationPath));
 		}
 
 		[Test]
@@ -137,6 +166,8 @@ namespace FreefallExp
 			Assert.AreEqual(4, Module1.GetNumSatellites(0));
 			Assert.AreEqual(Path.GetFileNameWithoutExtension(path), new string(Module1.GetSatGroupName(0, 2)));
 			Assert.AreEqual(-1, Module1.ImportTLE(0, Ansi(TempFile("empty.txt", "no elements here\n"))));
+			Assert.AreEqual(-1, Module1.ImportTLE(0, Ansi(TempFile("fruit.txt", "1 apples\n2 bananas\n"))));
+			Assert.AreEqual(3, Module1.GetNumSatGroups(0));
 			Assert.AreEqual(-1, Module1.ImportTLE(0, Ansi("/nonexistent/file.txt")));
 		}
 

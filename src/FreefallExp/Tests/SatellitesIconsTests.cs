@@ -93,6 +93,13 @@ namespace FreefallExp
 		}
 
 		[Test]
+		public void NewListsOnlyItsOwnGroups()
+		{
+			TestUtil.Invoke(main, "newSimulationToolStripMenuItem_Click");
+			CollectionAssert.AreEqual(new[] { "stations", "classic" }, Get<ComboBox>("comboBox1").Items);
+		}
+
+		[Test]
 		public void ChoosingAGroupSelectsItsSatellitesAndFillsTheTable()
 		{
 			ChooseTestGroup();
