@@ -395,23 +395,22 @@ namespace FreefallExp
 		/// Where a satellite appears in the view, x from the left and y from the bottom, in the size
 		/// GLResize gave; false when the Earth hides it. The view turns the globe by cy about the
 		/// pole and cx about the screen's horizontal, scales it by sy and shifts it by tx, ty; the
-		/// inertial perspective (0) turns with the stars, the satellite perspective (1) centres on
-		/// the satellite it is locked on.
+		/// inertial perspective (0) turns with the stars, the satellite perspective (1) then turns
+		/// the satellite it is locked on to the front, in the centre.
 		/// </summary>
 		internal static bool Project(iSatModel* m, out float px, out float py)
 		{
 			double x, y, z;
 			World(m, out x, out y, out z);
 			Rotate(ref x, ref y, ref z);
-			bool hidden = z < 0 && x * x + y * y < EarthRadius * EarthRadius;
 			if (view->perspective == 1 && view->lockedOn >= 0 && view->lockedOn < numSats)
 			{
 				double lx, ly, lz;
 				World(satModels + view->lockedOn, out lx, out ly, out lz);
 				Rotate(ref lx, ref ly, ref lz);
-				x -= lx;
-				y -= ly;
+				Face(lx, ly, lz, ref x, ref y, ref z);
 			}
+			bool hidden = z < 0 && x * x + y * y < EarthRadius * EarthRadius;
 			double scale = view->sy * viewHeight / 255.0;
 			px = (float)(viewWidth / 2.0 + (x + view->tx) * scale);
 			py = (float)(viewHeight / 2.0 + (y + view->ty) * scale);
@@ -430,6 +429,22 @@ namespace FreefallExp
 			x = r * Math.Cos(lat) * Math.Cos(lon);
 			y = r * Math.Cos(lat) * Math.Sin(lon);
 			z = r * Math.Sin(lat);
+		}
+
+		/// <summary>
+		/// Turns the globe so that the point (lx, ly, lz) faces the viewer in the centre, north of
+		/// it up: the satellite perspective looks at its satellite from the satellite's own side.
+		/// </summary>
+		static void Face(double lx, double ly, double lz, ref double x, ref double y, ref double z)
+		{
+			double lon = Math.Atan2(ly, lx);
+			double lat = Math.Atan2(lz, Math.Sqrt(lx * lx + ly * ly));
+			double east = -x * Math.Sin(lon) + y * Math.Cos(lon);
+			double x1 = x * Math.Cos(lon) + y * Math.Sin(lon);
+			double north = -x1 * Math.Sin(lat) + z * Math.Cos(lat);
+			z = x1 * Math.Cos(lat) + z * Math.Sin(lat);
+			x = east;
+			y = north;
 		}
 
 		static void Rotate(ref double x, ref double y, ref double z)

@@ -196,6 +196,24 @@ namespace FreefallExp
 		}
 
 		[Test]
+		public void SatellitePerspectiveKeepsItsSatelliteInFrontInTheCentre()
+		{
+			// Half an hour before IssInView the ISS is south of 45°, on the far side of the Earth.
+			TestUtil.SetClock(TestUtil.IssInView - 1800);
+			using (Freefall view = new Freefall(null))
+			{
+				view.stopTimer();
+				Module1.GLResize(0, 800, 600);
+				view.setPerspective(1);
+				float x, y;
+				Assert.IsTrue(Module1.Project(Module1.GetSatModelElements(0), out x, out y));
+				Assert.AreEqual(400f, x, 0.5f);
+				Assert.AreEqual(300f, y, 0.5f);
+				Assert.AreEqual(0, Module1.SelectSatellite(0, 400, 300, 1, 1));
+			}
+		}
+
+		[Test]
 		public void NameSearchWrapsAndMissesGiveMinusOne()
 		{
 			sbyte* text = Ansi("de");
