@@ -29,13 +29,19 @@ namespace FreefallExp
 			Module1.ClearSelection(0);
 		}
 
-		[Test]
-		public void DefaultSimulationHasSatellitesAndScenes()
+		/// <summary>The satellites, groups and scenes of default.ffs are the ones loaded.</summary>
+		static void AssertDefaultSimulation()
 		{
 			Assert.AreEqual(3, Module1.GetNumSatellites(0));
 			Assert.AreEqual(2, Module1.GetNumSatGroups(0));
 			Assert.AreEqual(2, Module1.GetNumObservations(0));
 			Assert.AreEqual("ISS (ZARYA)", new string(Module1.GetSatModelElements(0)->modelName));
+		}
+
+		[Test]
+		public void DefaultSimulationHasSatellitesAndScenes()
+		{
+			AssertDefaultSimulation();
 		}
 
 		[Test]
@@ -127,10 +133,7 @@ namespace FreefallExp
 			iConfig* config = Module1.GetConfig(0);
 			Module1.strncpy(config->simulationPath, Ansi(TempFile("bad.ffs", "FreefallSimulation 1\nshowGrid yes\n")), 1024);
 			Assert.AreEqual(-1, Module1.Reconfigure(0, 1));
-			Assert.AreEqual(3, Module1.GetNumSatellites(0));
-			Assert.AreEqual(2, Module1.GetNumSatGroups(0));
-			Assert.AreEqual(2, Module1.GetNumObservations(0));
-			Assert.AreEqual("ISS (ZARYA)", new string(Module1.GetSatModelElements(0)->modelName));
+			AssertDefaultSimulation();
 		}
 
 		[Test]
