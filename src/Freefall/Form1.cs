@@ -25,8 +25,7 @@ namespace Freefall
         public Form1(Form2 menu)
         {
             InitializeComponent();
-            // The interval argument is ignored by Init; platform generation runs every 2000 ms,
-            // set inside Init.
+            // Platform generation runs every 1700 ms.
             GameController.Init(FormResolution, 1700);
             MenuForm = menu;
 
@@ -88,7 +87,8 @@ namespace Freefall
                 // stopped first or a later tick would use null state.
                 GameController.Reset();
                 MenuForm.Show();
-                // Disposing closes the form, which raises FormClosed.
+                // Disposing removes the form without raising FormClosed, so the application goes on
+                // with the menu.
                 Dispose();
             }
             else

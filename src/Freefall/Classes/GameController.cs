@@ -36,7 +36,7 @@ namespace Freefall.Classes
             StartY = (int)(FormResolution.Height * 0.71);
 
             // Start generation of start and platforms
-            StartGeneration(2000);
+            StartGeneration(interval);
             
             Transform transform = new Transform(new PointF((float)(FormResolution.Width * 0.204), (float)(FormResolution.Height * 0.414)), new Size((int)(FormResolution.Width*0.23), (int)(FormResolution.Height * 0.12)));
             // The Player field is still null or from the last run when passed here, so Physics
@@ -72,7 +72,7 @@ namespace Freefall.Classes
             GenerationTimer.Interval = interval;
             GenerationTimer.Tick += (object sender, EventArgs EventArgs) =>
             {
-                // The score counts generation ticks, so it grows by one every 2000 ms.
+                // The score counts generation ticks, so it grows by one every interval.
                 Score++;
                 GeneratePlatform(sender, EventArgs);
             };
@@ -214,14 +214,14 @@ namespace Freefall.Classes
         /// </summary>
         public static void UpdateHighscore()
         {
-            // The file must exist; only the parse and write run inside the try, and a non-numeric
-            // first line is silently ignored.
+            // The file must exist; an empty or non-numeric first line counts as a highscore of 0.
             System.IO.StreamReader sr = new System.IO.StreamReader(Application.StartupPath + "\\playerstats.txt");
             string HighscoreString = sr.ReadLine();
             sr.Close();
             try
             {
-                int Highscore = int.Parse(HighscoreString);
+                int Highscore;
+                int.TryParse(HighscoreString, out Highscore);
                 if (Score > Highscore)
                 {
                     System.IO.StreamWriter sw = new System.IO.StreamWriter(Application.StartupPath + "\\playerstats.txt");
