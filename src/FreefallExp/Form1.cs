@@ -1021,7 +1021,7 @@ namespace FreefallExp
 				}
 				if (Module1.SaveThemes(0, ptr) < 0)
 				{
-					MessageBox.Show(this, "Couldn't save simulation:\n\n" + this.saveFileDialog1.FileName, "Error saving simulation");
+					MessageBox.Show(this, "Couldn't save simulation:\n\n" + new string(ptr), "Error saving simulation");
 				}
 				else
 				{
@@ -1186,7 +1186,10 @@ namespace FreefallExp
 
 		private void iconImportToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			new IconImport().ShowDialog();
+			using (IconImport iconImport = new IconImport())
+			{
+				iconImport.ShowDialog();
+			}
 			// Icons are reloaded however the dialog closes. The satellite icon menu is rebuilt
 			// only if that panel exists.
 			Module1.ReloadImportedIcons();

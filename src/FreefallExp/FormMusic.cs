@@ -30,7 +30,8 @@ namespace FreefallExp
 
         /// <summary>
         /// Embedded panel: TopLevel is false, so the parent hosts it as a control. If any step
-        /// throws, the finally block disposes the half-built form before the exception propagates.
+        /// throws, the finally block lifts the config-change inhibit and disposes the half-built
+        /// form before the exception propagates.
         /// </summary>
         public unsafe FormMusic(Freefall freefall)
         {
@@ -98,6 +99,7 @@ namespace FreefallExp
                 constructed = true;
             } finally {
                 if (!constructed) {
+                    freefall.inhibitConfigChanges(0);
                     base.Dispose(true);
                 }
             }
@@ -342,6 +344,7 @@ namespace FreefallExp
                 comboBox2.Enabled = false;
                 listView1.Enabled = true;
             }
+            freefall.setModified();
         }
 
         private void listView1_DragLeave(object sender, EventArgs e)
@@ -353,7 +356,7 @@ namespace FreefallExp
             if (sender == listView1 && e.Data.GetDataPresent("System.Windows.Forms.ListViewItem")) {
                 e.Effect = System.Windows.Forms.DragDropEffects.Move;
             } else {
-                e.Effect = DragDropEffects.Copy;
+                listView1_DragEnter(sender, e);
             }
         }
 

@@ -45,7 +45,8 @@ namespace FreefallExp
                 // A 25 ms timer disables the buttons after the selection empties. A list view
                 // briefly reports no selection while the selection moves, so disabling right away
                 // would flicker.
-                tmr = new Timer();                
+                components = new System.ComponentModel.Container();
+                tmr = new Timer(components);
                 tmr.Tick += new EventHandler(DisableButtons);
                 tmr.Interval = 25; // msec
             }

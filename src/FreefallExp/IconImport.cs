@@ -217,14 +217,20 @@ namespace FreefallExp
         /// <summary>
         /// Copies the loaded bitmap into a new one with the same size and pixel format, then
         /// disposes the original. The returned image therefore does not hold the file open.
-        /// Graphics.FromImage throws for indexed pixel formats.
+        /// Graphics.FromImage throws for indexed pixel formats; both bitmaps are disposed first.
         /// </summary>
         public static Image FromFile2(string filename)
         {
             Graphics graphics;
             Bitmap temp = new Bitmap(filename);
             Bitmap result = new Bitmap(temp.Width, temp.Height, temp.PixelFormat);
-            graphics = Graphics.FromImage(result);
+            try {
+                graphics = Graphics.FromImage(result);
+            } catch (Exception) {
+                result.Dispose();
+                temp.Dispose();
+                throw;
+            }
             graphics.DrawImage(temp, 0, 0, temp.Width, temp.Height);
             if (graphics != null) {
                 graphics.Dispose();

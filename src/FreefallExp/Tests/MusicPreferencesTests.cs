@@ -200,6 +200,13 @@ namespace FreefallExp
 					Assert.AreEqual(enabled[m][k], C<Control>(music, controls[k]).Enabled, mode.Text + " " + controls[k]);
 				}
 			}
+			mode.SelectedIndex = 1;
+			CheckBox playlist = C<CheckBox>(music, "playlist");
+			playlist.Checked = true;
+			main.setModified(0);
+			playlist.Checked = false;
+			Assert.AreEqual(0, config->usePlaylist);
+			Assert.AreEqual(1, Modified, "the playlist box alone");
 		}
 
 		[Test]
