@@ -164,7 +164,7 @@ namespace FreefallExp
 				// Otherwise grow the step from 1 until one tick covers at least the display
 				// interval; e.g. rate 100 with 0.025 s stops at n = 3, giving 0.03 s, so the timer
 				// runs at 30 ms.
-				long n = simulation->SimulationInterval - 1;
+				long n = 0;
 				do
 				{
 					simulation->SimulationInterval = n + 1;
