@@ -154,7 +154,7 @@ namespace FreefallExp
 			}
 		}
 
-		private void hr()
+		private void DisposeComponents()
 		{
 			if (components != null)
 			{
@@ -633,7 +633,7 @@ namespace FreefallExp
 			{
 				try
 				{
-					hr();
+					DisposeComponents();
 					return;
 				}
 				finally

@@ -57,7 +57,7 @@ namespace FreefallExp
 			}
 		}
 
-		private void hs()
+		private void DisposeComponents()
 		{
 			if (components != null)
 			{
@@ -117,7 +117,7 @@ namespace FreefallExp
 			{
 				try
 				{
-					hs();
+					DisposeComponents();
 					return;
 				}
 				finally
