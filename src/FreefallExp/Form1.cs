@@ -121,8 +121,8 @@ namespace FreefallExp
 				this.freefall.Dock = DockStyle.Fill;
 				this.modified = 0;
 				iConfig* config = Module1.GetConfig(0);
-				int windowWidth = *(int*)((byte*)config + 2596);
-				int windowHeight = *(int*)((byte*)config + 2600);
+				int windowWidth = config->windowWidth;
+				int windowHeight = config->windowHeight;
 				int num = 0;
 				// A stored size of 0 by 0 means "no saved size". The window then opens maximized,
 				// and the flag skips the explicit size below.
@@ -166,7 +166,7 @@ namespace FreefallExp
 				this.UpdateToolbar();
 				// Both file dialogs start in the directory held in the config, read as a
 				// zero-terminated ANSI string.
-				sbyte* initialDirectory = (sbyte*)((byte*)config + 4708);
+				sbyte* initialDirectory = config->initialDirectory;
 				this.openFileDialog1.InitialDirectory = new string(initialDirectory);
 				this.openFileDialog1.Filter = "Freefall simulations (*.ffs)|*.ffs|All files (*.*)|*.*";
 				this.openFileDialog1.FilterIndex = 0;
@@ -187,7 +187,7 @@ namespace FreefallExp
 
 		public unsafe void updateTitle()
 		{
-			sbyte* path = (sbyte*)((byte*)Module1.GetConfig(0) + 5732);
+			sbyte* path = Module1.GetConfig(0)->simulationPath;
 			// An empty stored path means the simulation has never been saved or opened, so the
 			// title is just the program name.
 			if (*path == 0)
@@ -894,10 +894,10 @@ namespace FreefallExp
 			}
 			iSimulation* ptr = Module1.GetSimulation(0);
 			int num = 0;
-			// A nonzero byte here is treated as "running", the same test the play menu uses. A
+			// A nonzero runSimulation is treated as "running", the same test the play menu uses. A
 			// running simulation is paused while the modal dialog is open and resumed only if it
 			// was running before.
-			if (*(sbyte*)((byte*)ptr + 24) != 0)
+			if (ptr->runSimulation != 0)
 			{
 				this.freefall.stopSimulation();
 				num = 1;
@@ -990,7 +990,7 @@ namespace FreefallExp
 				sbyte* ptr = (sbyte*)intPtr.ToPointer();
 				// Copies the chosen path, at most 1024 bytes, into the config path buffer that
 				// updateTitle and Save read. The unmanaged ANSI copy is freed straight after.
-				Module1.strncpy((sbyte*)((byte*)Module1.GetConfig(0) + 5732), ptr, 1024U);
+				Module1.strncpy(Module1.GetConfig(0)->simulationPath, ptr, 1024U);
 				intPtr = new IntPtr((void*)ptr);
 				Marshal.FreeHGlobal(intPtr);
 				// On failure the message is shown, but openImpl still runs so the panels and
@@ -1005,7 +1005,7 @@ namespace FreefallExp
 
 		private unsafe void saveSimulationToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			sbyte* ptr = (sbyte*)((byte*)Module1.GetConfig(0) + 5732);
+			sbyte* ptr = Module1.GetConfig(0)->simulationPath;
 			// With no stored path there is nowhere to save, so this falls through to Save As.
 			if (*ptr == 0)
 			{
@@ -1041,7 +1041,7 @@ namespace FreefallExp
 		private unsafe void startSimulationToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			// The menu text always names the next action: Pause while running, Play while paused.
-			if (*(sbyte*)((byte*)Module1.GetSimulation(0) + 24) != 0)
+			if (Module1.GetSimulation(0)->runSimulation != 0)
 			{
 				this.startSimulationToolStripMenuItem.Text = "Play Simulation";
 				this.freefall.stopSimulation();
@@ -1056,7 +1056,7 @@ namespace FreefallExp
 			// Tags hold the speed multiplier as a string, for example "50" for 50x. The timer is
 			// recomputed after the config value changes.
 			int num = Convert.ToInt32((string)e.ClickedItem.Tag);
-			*(int*)((byte*)Module1.GetConfig(0) + 2252) = num;
+			Module1.GetConfig(0)->internalClockRate = num;
 			this.UpdateToolbar();
 			this.freefall.setSimulationTimerAndInterval();
 			Module1.ReconfigureSpeed(0);
@@ -1070,9 +1070,8 @@ namespace FreefallExp
 			{
 				// Advances simulation time by the step increment and mirrors it into the config as
 				// a double before stepping. For example, now 1000 with increment 30 becomes 1030.
-				long* now = (long*)((byte*)simulation + 8);
-				*now += *(int*)((byte*)config + 2256);
-				*(double*)((byte*)config + 56) = (double)*now;
+				simulation->surrogateClock += config->stepIncrement;
+				config->julianDay = simulation->surrogateClock;
 				Module1.step(0);
 				this.freefall.RenderTime();
 				this.freefall.Invalidate();
@@ -1082,7 +1081,7 @@ namespace FreefallExp
 		private unsafe void simulationStepIncrementToolStripMenuItem_DropDownItemClicked(object sender, ToolStripItemClickedEventArgs e)
 		{
 			int num = Convert.ToInt32((string)e.ClickedItem.Tag);
-			*(int*)((byte*)Module1.GetConfig(0) + 2256) = num;
+			Module1.GetConfig(0)->stepIncrement = num;
 		}
 
 		private unsafe void transitionSceneToolStripMenuItem_Click(object sender, EventArgs e)
@@ -1092,7 +1091,7 @@ namespace FreefallExp
 			{
 				// A running simulation animates the scene change. A paused one switches at once
 				// and refreshes the toolbar.
-				if (*(sbyte*)((byte*)ptr + 24) != 0)
+				if (ptr->runSimulation != 0)
 				{
 					Module1.Transition(0, -1);
 				}
@@ -1119,7 +1118,7 @@ namespace FreefallExp
 		private unsafe void perspectiveToolStripMenuItem_DropDownOpening(object sender, EventArgs e)
 		{
 			ToolStripItemCollection dropDownItems = this.perspectiveToolStripMenuItem.DropDownItems;
-			int* current = (int*)((byte*)Module1.GetView(0) + 24);
+			int* current = &Module1.GetView(0)->perspective;
 			// Checks the item whose Tag equals the current value. Every item here must be a
 			// ToolStripMenuItem with a numeric string Tag, or the cast and conversion fail.
 			for (int i = 0; i < dropDownItems.Count; i++)
@@ -1132,7 +1131,7 @@ namespace FreefallExp
 		private unsafe void simulationStepIncrementToolStripMenuItem_DropDownOpening(object sender, EventArgs e)
 		{
 			ToolStripItemCollection dropDownItems = this.simulationStepIncrementToolStripMenuItem.DropDownItems;
-			int* current = (int*)((byte*)Module1.GetConfig(0) + 2256);
+			int* current = &Module1.GetConfig(0)->stepIncrement;
 			// Same tag-matching rule as the perspective menu. The tags 1 to 120 are the values
 			// stored at this config slot.
 			for (int i = 0; i < dropDownItems.Count; i++)
@@ -1145,7 +1144,7 @@ namespace FreefallExp
 		private unsafe void simulationSpeedToolStripMenuItem_DropDownOpening(object sender, EventArgs e)
 		{
 			ToolStripItemCollection dropDownItems = this.simulationSpeedToolStripMenuItem.DropDownItems;
-			int* current = (int*)((byte*)Module1.GetConfig(0) + 2252);
+			int* current = &Module1.GetConfig(0)->internalClockRate;
 			// Same tag-matching rule. The tags are the multipliers 1 to 1000 written by the click
 			// handler.
 			for (int i = 0; i < dropDownItems.Count; i++)
@@ -1204,7 +1203,7 @@ namespace FreefallExp
 		{
 			// The combo's items are in the order of the speed menu's items, so the menu item whose
 			// Tag is the current speed gives the combo index.
-			int speed = *(int*)((byte*)Module1.GetConfig(0) + 2252);
+			int speed = Module1.GetConfig(0)->internalClockRate;
 			ToolStripItemCollection dropDownItems = this.simulationSpeedToolStripMenuItem.DropDownItems;
 			for (int i = 0; i < dropDownItems.Count; i++)
 			{
@@ -1214,10 +1213,10 @@ namespace FreefallExp
 					break;
 				}
 			}
-			int running = *(sbyte*)((byte*)Module1.GetSimulation(0) + 24);
+			int running = Module1.GetSimulation(0)->runSimulation;
 			this.Play.Checked = running != 0;
 			this.Pause.Checked = running == 0;
-			int perspective = *(int*)((byte*)Module1.GetView(0) + 24);
+			int perspective = Module1.GetView(0)->perspective;
 			this.pSurface.Checked = perspective == 2;
 			this.pCenter.Checked = perspective == 0;
 			this.pSatellite.Checked = perspective == 1;
@@ -1227,7 +1226,7 @@ namespace FreefallExp
 		{
 			// Same as choosing the speed menu's item at this index.
 			int num = Convert.ToInt32((string)this.simulationSpeedToolStripMenuItem.DropDownItems[this.puSpeed.SelectedIndex].Tag);
-			*(int*)((byte*)Module1.GetConfig(0) + 2252) = num;
+			Module1.GetConfig(0)->internalClockRate = num;
 			this.UpdateToolbar();
 			this.freefall.setSimulationTimerAndInterval();
 			Module1.ReconfigureSpeed(0);
@@ -1248,7 +1247,7 @@ namespace FreefallExp
 				IntPtr intPtr = Marshal.StringToHGlobalAnsi(this.saveFileDialog1.FileName);
 				sbyte* ptr = (sbyte*)intPtr.ToPointer();
 				// The chosen path becomes the current one, as Open does, and Save writes to it.
-				Module1.strncpy((sbyte*)((byte*)Module1.GetConfig(0) + 5732), ptr, 1024U);
+				Module1.strncpy(Module1.GetConfig(0)->simulationPath, ptr, 1024U);
 				Marshal.FreeHGlobal(intPtr);
 				this.saveSimulationToolStripMenuItem_Click(sender, e);
 			}
@@ -1307,13 +1306,13 @@ namespace FreefallExp
 			// 0 by 0 makes the next start open maximized.
 			if (this.WindowState == FormWindowState.Maximized)
 			{
-				*(int*)((byte*)config + 2596) = 0;
-				*(int*)((byte*)config + 2600) = 0;
+				config->windowWidth = 0;
+				config->windowHeight = 0;
 			}
 			else
 			{
-				*(int*)((byte*)config + 2596) = this.Size.Width;
-				*(int*)((byte*)config + 2600) = this.Size.Height;
+				config->windowWidth = this.Size.Width;
+				config->windowHeight = this.Size.Height;
 			}
 			Module1.SavePreferences(0);
 			Module1.MPStop();

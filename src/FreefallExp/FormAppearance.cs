@@ -49,7 +49,7 @@ namespace FreefallExp
                 // The "Day and night" entry is added only when the config exists and its flag byte
                 // is nonzero, so the imagery list can start at either entry and an index into
                 // puImagery has no fixed meaning without that flag.
-                if ((config != null) && (*((sbyte*) (((void*) (((IntPtr) config) + 0x247b)))) != 0))
+                if ((config != null) && (config->dayNightAvailable != 0))
                 {
                     this.puImagery.Items.Add("Day and night");
                 }
@@ -89,13 +89,13 @@ namespace FreefallExp
         }
 
         /// <summary>
-        /// Copies an RGB triple of floats (three consecutive 4-byte floats at c, c+4, c+8) into the
-        /// button's BackColor, clamping each channel to 0..255. For example 0.5 gives (int)127.5 =
-        /// 127, 1.2 gives 306 and is clamped to 255, and -0.1 gives 0.
+        /// Copies an RGB triple of floats (c[0], c[1], c[2]) into the button's BackColor, clamping
+        /// each channel to 0..255. For example 0.5 gives (int)127.5 = 127, 1.2 gives 306 and is
+        /// clamped to 255, and -0.1 gives 0.
         /// </summary>
         protected unsafe void SetColor(Button b, float* c)
         {
-            int num = (int) (*((float*) c) * 255.0);
+            int num = (int) (c[0] * 255.0);
             if (num < 0)
             {
                 num = 0;
@@ -104,7 +104,7 @@ namespace FreefallExp
             {
                 num = 0xff;
             }
-            int green = (int) (*((float*) (((void*) (((IntPtr) c) + 4)))) * 255.0);
+            int green = (int) (c[1] * 255.0);
             if (green < 0)
             {
                 green = 0;
@@ -113,7 +113,7 @@ namespace FreefallExp
             {
                 green = 0xff;
             }
-            int blue = (int) (*((float*) (((void*) (((IntPtr) c) + 8)))) * 255.0);
+            int blue = (int) (c[2] * 255.0);
             if (blue < 0)
             {
                 blue = 0;
@@ -134,9 +134,9 @@ namespace FreefallExp
         protected unsafe void GetColor(Button b, float* c)
         {
             Color backColor = b.BackColor;
-            *((float*) c) = ((float) backColor.R) / 255f;
-            *((float*) (((void*) (((IntPtr) c) + 4)))) = ((float) backColor.G) / 255f;
-            *((float*) (((void*) (((IntPtr) c) + 8)))) = ((float) backColor.B) / 255f;
+            c[0] = ((float) backColor.R) / 255f;
+            c[1] = ((float) backColor.G) / 255f;
+            c[2] = ((float) backColor.B) / 255f;
             this.freefall.setModified();
         }
 
@@ -316,7 +316,7 @@ namespace FreefallExp
                     // Sets the button colour first, because GetColor reads it back from BackColor
                     // to fill the config floats; reversing these two lines would store the old
                     // colour.
-                    this.GetColor(this.cwCities, (float*) (((void*) (((IntPtr) this.config) + 0x904))));
+                    this.GetColor(this.cwCities, this.config->citiesColor);
                     this.freefall.Invalidate();
                 }
             }
@@ -331,7 +331,7 @@ namespace FreefallExp
                 {
                     Color color = this.colorDialog1.Color;
                     this.cwBoundaries.BackColor = color;
-                    this.GetColor(this.cwBoundaries, (float*) (((void*) (((IntPtr) this.config) + 0x874))));
+                    this.GetColor(this.cwBoundaries, this.config->boundariesColor);
                     this.freefall.Invalidate();
                 }
             }
@@ -346,7 +346,7 @@ namespace FreefallExp
                 {
                     Color color = this.colorDialog1.Color;
                     this.cwCoastlines.BackColor = color;
-                    this.GetColor(this.cwCoastlines, (float*) (((void*) (((IntPtr) this.config) + 0x864))));
+                    this.GetColor(this.cwCoastlines, this.config->coastlinesColor);
                     this.freefall.Invalidate();
                 }
             }
@@ -361,7 +361,7 @@ namespace FreefallExp
                 {
                     Color color = this.colorDialog1.Color;
                     this.cwGrid.BackColor = color;
-                    this.GetColor(this.cwGrid, (float*) (((void*) (((IntPtr) this.config) + 0x84c))));
+                    this.GetColor(this.cwGrid, this.config->gridColor);
                     this.freefall.Invalidate();
                 }
             }
@@ -376,7 +376,7 @@ namespace FreefallExp
                 {
                     Color color = this.colorDialog1.Color;
                     this.cwLinks.BackColor = color;
-                    this.GetColor(this.cwLinks, (float*) (((void*) (((IntPtr) this.config) + 0x8e4))));
+                    this.GetColor(this.cwLinks, this.config->linksColor);
                     this.freefall.Invalidate();
                 }
             }
@@ -391,7 +391,7 @@ namespace FreefallExp
                 {
                     Color color = this.colorDialog1.Color;
                     this.cwNetwork.BackColor = color;
-                    this.GetColor(this.cwNetwork, (float*) (((void*) (((IntPtr) this.config) + 0x8f4))));
+                    this.GetColor(this.cwNetwork, this.config->networkColor);
                     this.freefall.Invalidate();
                 }
             }
@@ -401,7 +401,7 @@ namespace FreefallExp
         {
             if (this.config != null)
             {
-                *((float*) (((void*) (((IntPtr) this.config) + 0x884)))) = ((float) this.tbShadow.Value) / 100f;
+                this.config->shadow = ((float) this.tbShadow.Value) / 100f;
                 // Only the shadow setting requests a display reconfigure before the repaint;
                 // colour changes above only invalidate.
                 this.freefall.setReconfigureDisplay(1);
@@ -418,7 +418,7 @@ namespace FreefallExp
                 this.freefall.inhibitConfigChanges(1);
                 this.SetChecked(this.cbImagery, this.config->showImagery);
                 // Without the "Day and night" entry the list starts at kind 1.
-                if (*((sbyte*) (((void*) (((IntPtr) this.config) + 0x247b)))) != 0)
+                if (this.config->dayNightAvailable != 0)
                 {
                     this.puImagery.SelectedIndex = this.config->imagery;
                 }
@@ -435,13 +435,13 @@ namespace FreefallExp
                 this.SetChecked(this.grid, this.config->showGrid);
                 this.puGrid.SelectedIndex = Array.IndexOf(gridSpacings, this.config->gridSpacing);
                 this.SetChecked(this.links, this.config->showLinks);
-                this.tbShadow.Value = (int) Math.Round(*((float*) (((void*) (((IntPtr) this.config) + 0x884)))) * 100.0);
-                this.SetColor(this.cwGrid, (float*) (((void*) (((IntPtr) this.config) + 0x84c))));
-                this.SetColor(this.cwCoastlines, (float*) (((void*) (((IntPtr) this.config) + 0x864))));
-                this.SetColor(this.cwBoundaries, (float*) (((void*) (((IntPtr) this.config) + 0x874))));
-                this.SetColor(this.cwLinks, (float*) (((void*) (((IntPtr) this.config) + 0x8e4))));
-                this.SetColor(this.cwNetwork, (float*) (((void*) (((IntPtr) this.config) + 0x8f4))));
-                this.SetColor(this.cwCities, (float*) (((void*) (((IntPtr) this.config) + 0x904))));
+                this.tbShadow.Value = (int) Math.Round(this.config->shadow * 100.0);
+                this.SetColor(this.cwGrid, this.config->gridColor);
+                this.SetColor(this.cwCoastlines, this.config->coastlinesColor);
+                this.SetColor(this.cwBoundaries, this.config->boundariesColor);
+                this.SetColor(this.cwLinks, this.config->linksColor);
+                this.SetColor(this.cwNetwork, this.config->networkColor);
+                this.SetColor(this.cwCities, this.config->citiesColor);
                 this.freefall.inhibitConfigChanges(0);
             }
         }
@@ -465,7 +465,7 @@ namespace FreefallExp
             if (this.config != null)
             {
                 int imagery = this.puImagery.SelectedIndex;
-                if (*((sbyte*) (((void*) (((IntPtr) this.config) + 0x247b)))) == 0)
+                if (this.config->dayNightAvailable == 0)
                 {
                     imagery++;
                 }

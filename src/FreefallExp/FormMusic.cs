@@ -306,9 +306,9 @@ namespace FreefallExp
                         // Each accepted track is appended to both the native array and the list
                         // view, in the same order.
                         iFreefall.AEArrayAddElement(tracks, (void*) track);
-                        // The display name is read as a null-terminated string at byte offset 16
-                        // of the TrackInfo. It is decoded with the system ANSI code page.
-                        listView1.Items.Add(new string((sbyte*) track + 16));                        
+                        // The display name is the TrackInfo's null-terminated name, decoded with
+                        // the system ANSI code page.
+                        listView1.Items.Add(new string(track->name));                        
                     }
                     ptr2 = new IntPtr((void*) ptr);
                     Marshal.FreeHGlobal(ptr2);
@@ -396,7 +396,7 @@ namespace FreefallExp
             if (loaded != null) {
                 for (int i = 0; i < loaded->count; i++) {
                     iFreefall.AEArrayAddElement(tracks, loaded->elements[i]);
-                    listView1.Items.Add(new string((sbyte*) loaded->elements[i] + 16));
+                    listView1.Items.Add(new string(((TrackInfo*) loaded->elements[i])->name));
                 }
             }
             listView1.EndUpdate();
@@ -506,7 +506,7 @@ namespace FreefallExp
                     TrackInfo* track = iFreefall.MPCreateTrackWithUrl((sbyte*) ptr.ToPointer());
                     if (track != null) {
                         iFreefall.AEArrayAddElement(tracks, (void*) track);
-                        listView1.Items.Add(new string((sbyte*) track + 16));
+                        listView1.Items.Add(new string(track->name));
                     }
                     Marshal.FreeHGlobal(ptr);
                 }
@@ -530,7 +530,7 @@ namespace FreefallExp
         }
 
         /// <summary>
-        /// The edited label becomes the track's display name (ANSI, at byte offset 16). A cancelled
+        /// The edited label becomes the track's display name (ANSI). A cancelled
         /// edit gives a null label and changes nothing.
         /// </summary>
         private unsafe void listView1_AfterLabelEdit(object sender, LabelEditEventArgs e)
@@ -538,7 +538,7 @@ namespace FreefallExp
             if (e.Label != null) {
                 TrackInfo* track = (TrackInfo*) tracks->elements[e.Item];
                 IntPtr ptr = Marshal.StringToHGlobalAnsi(e.Label);
-                iFreefall.strncpy((sbyte*) track + 16, (sbyte*) ptr.ToPointer(), 255u);
+                iFreefall.strncpy(track->name, (sbyte*) ptr.ToPointer(), 255u);
                 Marshal.FreeHGlobal(ptr);
                 freefall.setModified();
             }

@@ -478,7 +478,7 @@ namespace FreefallExp
 		public unsafe void importTLE()
 		{
 			OpenFileDialog openFileDialog = new OpenFileDialog();
-			openFileDialog.InitialDirectory = new string((sbyte*)((byte*)this.config + 4708));
+			openFileDialog.InitialDirectory = new string(this.config->initialDirectory);
 			openFileDialog.Filter = "TLE files (*.txt;*.tle)|*.txt;*.tle|All files (*.*)|*.*";
 			if (openFileDialog.ShowDialog() == DialogResult.OK)
 			{

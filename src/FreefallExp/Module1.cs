@@ -12,8 +12,8 @@ using System.Threading;
 namespace FreefallExp
 {
 	/// <summary>
-	/// The simulation's settings. The forms read some values at raw byte offsets, so those fields
-	/// sit at exactly those offsets; the named fields fill the space between them.
+	/// The simulation's settings. Some fields keep fixed byte offsets; the others fill the space
+	/// between them.
 	/// </summary>
 	[StructLayout(LayoutKind.Explicit)]
 	public unsafe struct iConfig

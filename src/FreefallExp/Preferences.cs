@@ -137,9 +137,8 @@ namespace FreefallExp
 				unsafe
 				{
 					iConfig* config = Module1.GetConfig(0);
-					// The string is read as ANSI bytes up to the first zero byte at this offset in
-					// config block 0.
-					openFileDialog1.InitialDirectory = new string((sbyte*)((byte*)config + 4708));
+					// The string is read as ANSI bytes up to the first zero byte.
+					openFileDialog1.InitialDirectory = new string(config->initialDirectory);
 				}
 				openFileDialog1.Filter = "Freefall simulations (*.ffs)|*.ffs|All files (*.*)|*.*";
 				openFileDialog1.FilterIndex = 0;
@@ -401,7 +400,7 @@ namespace FreefallExp
 					// strncpy needs an unmanaged ANSI copy of the path. It copies at most 1024
 					// bytes, and the copy is freed right after.
 					sbyte* ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(openFileDialog1.FileName);
-					Module1.strncpy((sbyte*)((byte*)Module1.GetConfig(0) + 6756), ptr, 1024u);
+					Module1.strncpy(Module1.GetConfig(0)->startupSimulation, ptr, 1024u);
 					IntPtr ptr2 = new IntPtr((void*)ptr);
 					Marshal.FreeHGlobal(ptr2);
 				}
@@ -506,7 +505,7 @@ namespace FreefallExp
 			string path;
 			unsafe
 			{
-				path = new string((sbyte*)((byte*)Module1.GetConfig(0) + 6756));
+				path = new string(Module1.GetConfig(0)->startupSimulation);
 			}
 			simulation.Items.Clear();
 			if (path.Length == 0)

@@ -193,7 +193,7 @@ namespace FreefallExp
 			IntPtr p = Marshal.StringToHGlobalAnsi(path);
 			Assert.AreEqual(0, Module1.SaveThemes(0, (sbyte*)p));
 			Module1.Reconfigure(0, 0);
-			Module1.strncpy((sbyte*)((byte*)config + 5732), (sbyte*)p, 1024);
+			Module1.strncpy(config->simulationPath, (sbyte*)p, 1024);
 			Marshal.FreeHGlobal(p);
 			Assert.AreNotEqual(-1, Module1.Reconfigure(0, 1));
 			File.Delete(path);

@@ -178,7 +178,7 @@ namespace FreefallExp
 			string[] names = new string[tracks->count];
 			for (int k = 0; k < tracks->count; k++)
 			{
-				names[k] = Text((sbyte*)tracks->elements[k] + 16);
+				names[k] = Text(((TrackInfo*)tracks->elements[k])->name);
 				Assert.IsTrue(!list || names[k] == view.Items[k].Text, names[k]);
 			}
 			return names;
