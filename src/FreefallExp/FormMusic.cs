@@ -7,7 +7,6 @@ using System.Media;
 using System.Text;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using iFreefall = FreefallExp.Module1;
 
 namespace FreefallExp
 {
@@ -43,8 +42,8 @@ namespace FreefallExp
                 TopLevel = false;
                 // Native track array behind the custom list. It is created with 64 and handed to
                 // MPPrepSave on save.
-                tracks = iFreefall.AEArrayCreate((int) 64);
-                iConfig* config = iFreefall.GetConfig(0);
+                tracks = Module1.AEArrayCreate((int) 64);
+                iConfig* config = Module1.GetConfig(0);
                 // Setting SelectedIndex and CheckState below raises the change handlers, which
                 // write back into config and call setModified. This call and the one after
                 // postLoad bracket that initialization.
@@ -110,7 +109,7 @@ namespace FreefallExp
         /// </summary>
         public unsafe void prepSave()
         {
-            iFreefall.MPPrepSave(tracks);
+            Module1.MPPrepSave(tracks);
         }
 
         /// <summary>
@@ -251,7 +250,7 @@ namespace FreefallExp
         private unsafe void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
         {
             int i;
-            iConfig* config = iFreefall.GetConfig(0);
+            iConfig* config = Module1.GetConfig(0);
             if (config != null) {
                 i = comboBox1.SelectedIndex;
                 config->backgroundMode = i;
@@ -270,7 +269,7 @@ namespace FreefallExp
                     // Mode 0 stops playback and resets the Play caption before disabling the
                     // button.
                     if (i == 0) {
-                        iFreefall.MPStop();                        
+                        Module1.MPStop();                        
                         play.Text = "Play selected music";
                         play.Enabled = false;
                     } else {
@@ -301,11 +300,11 @@ namespace FreefallExp
                     IntPtr ptr2;
                     IntPtr ptr3 = Marshal.StringToHGlobalAnsi(array2[i]);
                     ptr = (sbyte*) ptr3.ToPointer();
-                    track = iFreefall.MPCreateTrackWithUrl(ptr);
+                    track = Module1.MPCreateTrackWithUrl(ptr);
                     if (track != null) {
                         // Each accepted track is appended to both the native array and the list
                         // view, in the same order.
-                        iFreefall.AEArrayAddElement(tracks, (void*) track);
+                        Module1.AEArrayAddElement(tracks, (void*) track);
                         // The display name is the TrackInfo's null-terminated name, decoded with
                         // the system ANSI code page.
                         listView1.Items.Add(new string(track->name));                        
@@ -320,7 +319,7 @@ namespace FreefallExp
 
         private unsafe void interrupt_CheckedChanged(object sender, EventArgs e)
         {
-            iConfig* config = iFreefall.GetConfig(0);
+            iConfig* config = Module1.GetConfig(0);
             if (interrupt.Checked) {
                 config->interruptPlaylist = 1;
             } else {
@@ -331,7 +330,7 @@ namespace FreefallExp
 
         private unsafe void playlist_CheckedChanged(object sender, EventArgs e)
         {
-            iConfig* config = iFreefall.GetConfig(0);
+            iConfig* config = Module1.GetConfig(0);
             // Switching between playlist and track list flips which of comboBox2 and listView1 is
             // enabled.
             if (playlist.Checked) {
@@ -375,7 +374,7 @@ namespace FreefallExp
         /// </summary>
         public unsafe void postLoad()
         {
-            iConfig* config = iFreefall.GetConfig(0);
+            iConfig* config = Module1.GetConfig(0);
             freefall.inhibitConfigChanges(1);
             int mode = config->backgroundMode;
             interrupt.Checked = config->interruptPlaylist != 0;
@@ -391,11 +390,11 @@ namespace FreefallExp
             }
             listView1.BeginUpdate();
             listView1.Items.Clear();
-            iFreefall.AEArrayRemoveAllElements(tracks);
-            AEArray* loaded = iFreefall.MPGetTracks();
+            Module1.AEArrayRemoveAllElements(tracks);
+            AEArray* loaded = Module1.MPGetTracks();
             if (loaded != null) {
                 for (int i = 0; i < loaded->count; i++) {
-                    iFreefall.AEArrayAddElement(tracks, loaded->elements[i]);
+                    Module1.AEArrayAddElement(tracks, loaded->elements[i]);
                     listView1.Items.Add(new string(((TrackInfo*) loaded->elements[i])->name));
                 }
             }
@@ -409,7 +408,7 @@ namespace FreefallExp
         /// </summary>
         private unsafe void AddPlaylists()
         {
-            iConfig* config = iFreefall.GetConfig(0);
+            iConfig* config = Module1.GetConfig(0);
             // Read first: removing the selected entry writes comboBox2's selection into config.
             string chosen = new string(config->playlistName);
             if (comboBox2.Items.Count == 0) {
@@ -419,7 +418,7 @@ namespace FreefallExp
                 comboBox2.Items.RemoveAt(1);
             }
             int selected = 0;
-            foreach (string name in iFreefall.MLGetPlaylists()) {
+            foreach (string name in Module1.MLGetPlaylists()) {
                 int i = comboBox2.Items.Add(name);
                 if (name == chosen) {
                     selected = i;
@@ -436,27 +435,27 @@ namespace FreefallExp
         /// </summary>
         private unsafe void play_Click(object sender, EventArgs e)
         {
-            if (iFreefall.MPIsPlaying() != 0) {
-                iFreefall.MPStop();
+            if (Module1.MPIsPlaying() != 0) {
+                Module1.MPStop();
                 play.Text = "Play selected music";
                 return;
             }
             // MPPlay takes the tracks' paths, so a list made here can go at once.
-            iConfig* config = iFreefall.GetConfig(0);
+            iConfig* config = Module1.GetConfig(0);
             AEArray* list;
             if (config->backgroundMode == 1 && playlist.Checked && comboBox2.SelectedIndex > 0) {
-                list = iFreefall.MLGetPlaylistTracks((string) comboBox2.SelectedItem);
-                iFreefall.MPPlay(list);
-                iFreefall.AEArrayRelease(list);
+                list = Module1.MLGetPlaylistTracks((string) comboBox2.SelectedItem);
+                Module1.MPPlay(list);
+                Module1.AEArrayRelease(list);
             } else if (listView1.CheckedIndices.Count > 0) {
-                list = iFreefall.AEArrayCreate(listView1.CheckedIndices.Count);
+                list = Module1.AEArrayCreate(listView1.CheckedIndices.Count);
                 foreach (int i in listView1.CheckedIndices) {
-                    iFreefall.AEArrayAddElement(list, tracks->elements[i]);
+                    Module1.AEArrayAddElement(list, tracks->elements[i]);
                 }
-                iFreefall.MPPlay(list);
-                iFreefall.AEArrayRelease(list);
+                Module1.MPPlay(list);
+                Module1.AEArrayRelease(list);
             } else {
-                iFreefall.MPPlay(tracks);
+                Module1.MPPlay(tracks);
             }
             play.Text = "Stop music";
         }
@@ -466,7 +465,7 @@ namespace FreefallExp
             if (listView1.SelectedIndices.Count > 0) {
                 int i = listView1.SelectedIndices[0];
                 listView1.Items.RemoveAt(i);
-                iFreefall.AEArrayRemoveElementAt(tracks, i);
+                Module1.AEArrayRemoveElementAt(tracks, i);
                 freefall.setModified();
             }
         }
@@ -476,7 +475,7 @@ namespace FreefallExp
         /// </summary>
         private unsafe void comboBox2_SelectedIndexChanged(object sender, EventArgs e)
         {
-            iConfig* config = iFreefall.GetConfig(0);
+            iConfig* config = Module1.GetConfig(0);
             // The constructor's lone first entry (before AddPlaylists) and the passing -1 while
             // AddPlaylists refills the combo say nothing about the chosen playlist.
             if (comboBox2.Items.Count < 2 || comboBox2.SelectedIndex < 0) {
@@ -484,7 +483,7 @@ namespace FreefallExp
             }
             if (comboBox2.SelectedIndex > 0) {
                 IntPtr ptr = Marshal.StringToHGlobalAnsi((string) comboBox2.SelectedItem);
-                iFreefall.strncpy(config->playlistName, (sbyte*) ptr.ToPointer(), 255u);
+                Module1.strncpy(config->playlistName, (sbyte*) ptr.ToPointer(), 255u);
                 Marshal.FreeHGlobal(ptr);
             } else {
                 config->playlistName[0] = 0;
@@ -503,9 +502,9 @@ namespace FreefallExp
                 listView1.SuspendLayout();
                 for (int i = 0; i < files.Length; i++) {
                     IntPtr ptr = Marshal.StringToHGlobalAnsi(files[i]);
-                    TrackInfo* track = iFreefall.MPCreateTrackWithUrl((sbyte*) ptr.ToPointer());
+                    TrackInfo* track = Module1.MPCreateTrackWithUrl((sbyte*) ptr.ToPointer());
                     if (track != null) {
-                        iFreefall.AEArrayAddElement(tracks, (void*) track);
+                        Module1.AEArrayAddElement(tracks, (void*) track);
                         listView1.Items.Add(new string(track->name));
                     }
                     Marshal.FreeHGlobal(ptr);
@@ -520,8 +519,8 @@ namespace FreefallExp
                 int to = (target != null) ? target.Index : listView1.Items.Count - 1;
                 if (from != to) {
                     void* track = tracks->elements[from];
-                    iFreefall.AEArrayRemoveElementAt(tracks, from);
-                    iFreefall.AEArrayInsertElementAt(tracks, to, track);
+                    Module1.AEArrayRemoveElementAt(tracks, from);
+                    Module1.AEArrayInsertElementAt(tracks, to, track);
                     listView1.Items.RemoveAt(from);
                     listView1.Items.Insert(to, item);
                     freefall.setModified();
@@ -538,7 +537,7 @@ namespace FreefallExp
             if (e.Label != null) {
                 TrackInfo* track = (TrackInfo*) tracks->elements[e.Item];
                 IntPtr ptr = Marshal.StringToHGlobalAnsi(e.Label);
-                iFreefall.strncpy(track->name, (sbyte*) ptr.ToPointer(), 255u);
+                Module1.strncpy(track->name, (sbyte*) ptr.ToPointer(), 255u);
                 Marshal.FreeHGlobal(ptr);
                 freefall.setModified();
             }
