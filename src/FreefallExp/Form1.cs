@@ -123,21 +123,20 @@ namespace FreefallExp
 				iConfig* config = Module1.GetConfig(0);
 				int windowWidth = config->windowWidth;
 				int windowHeight = config->windowHeight;
-				int num = 0;
+				int maximized = 0;
 				// A stored size of 0 by 0 means "no saved size". The window then opens maximized,
 				// and the flag skips the explicit size below.
 				if (windowWidth == 0 && windowHeight == 0)
 				{
 					this.WindowState = FormWindowState.Maximized;
-					num = 1;
+					maximized = 1;
 				}
 				this.InitializeComponent();
 				// The size is set after InitializeComponent so it is the last value written and
 				// overrides the designer layout.
-				if (num == 0)
+				if (maximized == 0)
 				{
-					Size size = new Size(windowWidth, windowHeight);
-					this.Size = size;
+					this.Size = new Size(windowWidth, windowHeight);
 					this.StartPosition = FormStartPosition.CenterScreen;
 				}
 				this.splitContainer1.Panel2.Controls.Add(this.freefall);
@@ -152,9 +151,8 @@ namespace FreefallExp
 				this.puSpeed.Items.Add("200x");
 				this.puSpeed.Items.Add("500x");
 				this.puSpeed.Items.Add("1000x");
-				FormAppearance formAppearance = new FormAppearance(this.freefall);
-				this.formAppearance = formAppearance;
-				formAppearance.UpdateAppearance();
+				this.formAppearance = new FormAppearance(this.freefall);
+				this.formAppearance.UpdateAppearance();
 				this.sWelcome = Module1.showWelcome();
 				this.ReplaceContent(this.formAppearance);
 				this.lastContent = "Appearance";
@@ -197,22 +195,22 @@ namespace FreefallExp
 			}
 			// Index of the last backslash. It starts at -1 so that a path with no backslash yields
 			// the whole string.
-			int num = -1;
-			int num2 = 0;
-			sbyte b;
+			int lastBackslash = -1;
+			int i = 0;
+			sbyte c;
 			// The scan includes the terminating zero. For "C:\sims\orbit.ffs" the title shows
 			// "orbit.ffs".
 			do
 			{
-				b = path[num2];
-				if (b == 92)
+				c = path[i];
+				if (c == '\\')
 				{
-					num = num2;
+					lastBackslash = i;
 				}
-				num2++;
+				i++;
 			}
-			while (b != 0);
-			string fileName = new string(path + num + 1);
+			while (c != 0);
+			string fileName = new string(path + lastBackslash + 1);
 			if (this.modified != 0)
 			{
 				this.Text = "Freefall - " + fileName + " [modified]";
@@ -223,10 +221,10 @@ namespace FreefallExp
 
 		public void setModified(int m)
 		{
-			int num = this.modified;
+			int previous = this.modified;
 			this.modified = m;
 			// The title is refreshed only when the flag actually changes.
-			if (m != num)
+			if (m != previous)
 			{
 				this.updateTitle();
 			}
@@ -244,10 +242,9 @@ namespace FreefallExp
 
 		private void DestroyComponents()
 		{
-			Container container = this.components;
-			if (container != null)
+			if (this.components != null)
 			{
-				container.Dispose();
+				this.components.Dispose();
 			}
 		}
 
@@ -892,15 +889,14 @@ namespace FreefallExp
 			{
 				this.prefs = new Preferences(this.freefall);
 			}
-			iSimulation* ptr = Module1.GetSimulation(0);
-			int num = 0;
+			int wasRunning = 0;
 			// A nonzero runSimulation is treated as "running", the same test the play menu uses. A
 			// running simulation is paused while the modal dialog is open and resumed only if it
 			// was running before.
-			if (ptr->runSimulation != 0)
+			if (Module1.GetSimulation(0)->runSimulation != 0)
 			{
 				this.freefall.stopSimulation();
-				num = 1;
+				wasRunning = 1;
 			}
 			this.prefs.initControls();
 			this.prefs.ShowDialog();
@@ -910,7 +906,7 @@ namespace FreefallExp
 			{
 				this.sWelcome = Module1.showWelcome();
 			}
-			if (num != 0)
+			if (wasRunning != 0)
 			{
 				this.freefall.startSimulation();
 			}
@@ -920,10 +916,9 @@ namespace FreefallExp
 		{
 			Module1.SelectAllSatellites(0);
 			// The satellite panel is refreshed only if it has been created.
-			FormSatellites formSatellites = this.formSatellites;
-			if (formSatellites != null)
+			if (this.formSatellites != null)
 			{
-				formSatellites.UpdateSatPreferences();
+				this.formSatellites.UpdateSatPreferences();
 			}
 			this.freefall.Invalidate();
 		}
@@ -931,10 +926,9 @@ namespace FreefallExp
 		private void deselectToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			Module1.ClearSelection(0);
-			FormSatellites formSatellites = this.formSatellites;
-			if (formSatellites != null)
+			if (this.formSatellites != null)
 			{
-				formSatellites.UpdateSatPreferences();
+				this.formSatellites.UpdateSatPreferences();
 			}
 			this.freefall.Invalidate();
 		}
@@ -951,32 +945,27 @@ namespace FreefallExp
 			Module1.TransitionImmediately(0, 0);
 			this.UpdateToolbar();
 			this.updateTitle();
-			FormAppearance formAppearance = this.formAppearance;
-			if (formAppearance != null)
+			if (this.formAppearance != null)
 			{
-				formAppearance.UpdateAppearance();
+				this.formAppearance.UpdateAppearance();
 			}
-			FormInfo formInfo = this.formInfo;
-			if (formInfo != null)
+			if (this.formInfo != null)
 			{
-				formInfo.UpdateInfo();
+				this.formInfo.UpdateInfo();
 			}
-			FormScenes formScenes = this.formScenes;
-			if (formScenes != null)
+			if (this.formScenes != null)
 			{
-				formScenes.UpdateScenes();
+				this.formScenes.UpdateScenes();
 			}
-			FormSatellites formSatellites = this.formSatellites;
-			if (formSatellites != null)
+			if (this.formSatellites != null)
 			{
-				formSatellites.UpdateSatGroupList();
-				formSatellites.UpdateSatTable();
+				this.formSatellites.UpdateSatGroupList();
+				this.formSatellites.UpdateSatTable();
 				this.formSatellites.UpdateSatPreferences();
 			}
-			FormMusic formMusic = this.formMusic;
-			if (formMusic != null)
+			if (this.formMusic != null)
 			{
-				formMusic.postLoad();
+				this.formMusic.postLoad();
 			}
 			this.freefall.Invalidate();
 		}
@@ -986,13 +975,11 @@ namespace FreefallExp
 			this.promptSaveIfModified();
 			if (this.openFileDialog1.ShowDialog() == DialogResult.OK)
 			{
-				IntPtr intPtr = Marshal.StringToHGlobalAnsi(this.openFileDialog1.FileName);
-				sbyte* ptr = (sbyte*)intPtr.ToPointer();
+				IntPtr path = Marshal.StringToHGlobalAnsi(this.openFileDialog1.FileName);
 				// Copies the chosen path, at most 1024 bytes, into the config path buffer that
 				// updateTitle and Save read. The unmanaged ANSI copy is freed straight after.
-				Module1.strncpy(Module1.GetConfig(0)->simulationPath, ptr, 1024U);
-				intPtr = new IntPtr((void*)ptr);
-				Marshal.FreeHGlobal(intPtr);
+				Module1.strncpy(Module1.GetConfig(0)->simulationPath, (sbyte*)path.ToPointer(), 1024U);
+				Marshal.FreeHGlobal(path);
 				// On failure the message is shown, but openImpl still runs so the panels and
 				// toolbar reflect whatever state Reconfigure left.
 				if (Module1.Reconfigure(0, 1) < 0)
@@ -1005,23 +992,22 @@ namespace FreefallExp
 
 		private unsafe void saveSimulationToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			sbyte* ptr = Module1.GetConfig(0)->simulationPath;
+			sbyte* path = Module1.GetConfig(0)->simulationPath;
 			// With no stored path there is nowhere to save, so this falls through to Save As.
-			if (*ptr == 0)
+			if (*path == 0)
 			{
 				this.saveSimulationAsToolStripMenuItem_Click(sender, e);
 			}
 			else
 			{
-				FormMusic formMusic = this.formMusic;
-				if (formMusic != null)
+				if (this.formMusic != null)
 				{
 					// The music panel must stage its state before SaveThemes writes the file.
-					formMusic.prepSave();
+					this.formMusic.prepSave();
 				}
-				if (Module1.SaveThemes(0, ptr) < 0)
+				if (Module1.SaveThemes(0, path) < 0)
 				{
-					MessageBox.Show(this, "Couldn't save simulation:\n\n" + new string(ptr), "Error saving simulation");
+					MessageBox.Show(this, "Couldn't save simulation:\n\n" + new string(path), "Error saving simulation");
 				}
 				else
 				{
@@ -1055,8 +1041,7 @@ namespace FreefallExp
 		{
 			// Tags hold the speed multiplier as a string, for example "50" for 50x. The timer is
 			// recomputed after the config value changes.
-			int num = Convert.ToInt32((string)e.ClickedItem.Tag);
-			Module1.GetConfig(0)->internalClockRate = num;
+			Module1.GetConfig(0)->internalClockRate = Convert.ToInt32((string)e.ClickedItem.Tag);
 			this.UpdateToolbar();
 			this.freefall.setSimulationTimerAndInterval();
 			Module1.ReconfigureSpeed(0);
@@ -1080,18 +1065,17 @@ namespace FreefallExp
 
 		private unsafe void simulationStepIncrementToolStripMenuItem_DropDownItemClicked(object sender, ToolStripItemClickedEventArgs e)
 		{
-			int num = Convert.ToInt32((string)e.ClickedItem.Tag);
-			Module1.GetConfig(0)->stepIncrement = num;
+			Module1.GetConfig(0)->stepIncrement = Convert.ToInt32((string)e.ClickedItem.Tag);
 		}
 
 		private unsafe void transitionSceneToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			iSimulation* ptr = Module1.GetSimulation(0);
-			if (ptr != null)
+			iSimulation* simulation = Module1.GetSimulation(0);
+			if (simulation != null)
 			{
 				// A running simulation animates the scene change. A paused one switches at once
 				// and refreshes the toolbar.
-				if (ptr->runSimulation != 0)
+				if (simulation->runSimulation != 0)
 				{
 					Module1.Transition(0, -1);
 				}
@@ -1106,8 +1090,7 @@ namespace FreefallExp
 
 		private void perspectiveToolStripMenuItem_DropDownItemClicked(object sender, ToolStripItemClickedEventArgs e)
 		{
-			int num = Convert.ToInt32((string)e.ClickedItem.Tag);
-			this.freefall.setPerspective(num);
+			this.freefall.setPerspective(Convert.ToInt32((string)e.ClickedItem.Tag));
 			this.UpdateToolbar();
 		}
 
@@ -1123,8 +1106,7 @@ namespace FreefallExp
 			// ToolStripMenuItem with a numeric string Tag, or the cast and conversion fail.
 			for (int i = 0; i < dropDownItems.Count; i++)
 			{
-				int num = Convert.ToInt32((string)dropDownItems[i].Tag);
-				((ToolStripMenuItem)dropDownItems[i]).Checked = *current == num;
+				((ToolStripMenuItem)dropDownItems[i]).Checked = *current == Convert.ToInt32((string)dropDownItems[i].Tag);
 			}
 		}
 
@@ -1136,8 +1118,7 @@ namespace FreefallExp
 			// stored at this config slot.
 			for (int i = 0; i < dropDownItems.Count; i++)
 			{
-				int num = Convert.ToInt32((string)dropDownItems[i].Tag);
-				((ToolStripMenuItem)dropDownItems[i]).Checked = *current == num;
+				((ToolStripMenuItem)dropDownItems[i]).Checked = *current == Convert.ToInt32((string)dropDownItems[i].Tag);
 			}
 		}
 
@@ -1149,8 +1130,7 @@ namespace FreefallExp
 			// handler.
 			for (int i = 0; i < dropDownItems.Count; i++)
 			{
-				int num = Convert.ToInt32((string)dropDownItems[i].Tag);
-				((ToolStripMenuItem)dropDownItems[i]).Checked = *current == num;
+				((ToolStripMenuItem)dropDownItems[i]).Checked = *current == Convert.ToInt32((string)dropDownItems[i].Tag);
 			}
 		}
 
@@ -1192,10 +1172,9 @@ namespace FreefallExp
 			// Icons are reloaded however the dialog closes. The satellite icon menu is rebuilt
 			// only if that panel exists.
 			Module1.ReloadImportedIcons();
-			FormSatellites formSatellites = this.formSatellites;
-			if (formSatellites != null)
+			if (this.formSatellites != null)
 			{
-				formSatellites.initIconMenu();
+				this.formSatellites.initIconMenu();
 			}
 		}
 
@@ -1225,8 +1204,7 @@ namespace FreefallExp
 		private unsafe void puSpeed_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			// Same as choosing the speed menu's item at this index.
-			int num = Convert.ToInt32((string)this.simulationSpeedToolStripMenuItem.DropDownItems[this.puSpeed.SelectedIndex].Tag);
-			Module1.GetConfig(0)->internalClockRate = num;
+			Module1.GetConfig(0)->internalClockRate = Convert.ToInt32((string)this.simulationSpeedToolStripMenuItem.DropDownItems[this.puSpeed.SelectedIndex].Tag);
 			this.UpdateToolbar();
 			this.freefall.setSimulationTimerAndInterval();
 			Module1.ReconfigureSpeed(0);
@@ -1244,11 +1222,10 @@ namespace FreefallExp
 		{
 			if (this.saveFileDialog1.ShowDialog() == DialogResult.OK)
 			{
-				IntPtr intPtr = Marshal.StringToHGlobalAnsi(this.saveFileDialog1.FileName);
-				sbyte* ptr = (sbyte*)intPtr.ToPointer();
+				IntPtr path = Marshal.StringToHGlobalAnsi(this.saveFileDialog1.FileName);
 				// The chosen path becomes the current one, as Open does, and Save writes to it.
-				Module1.strncpy(Module1.GetConfig(0)->simulationPath, ptr, 1024U);
-				Marshal.FreeHGlobal(intPtr);
+				Module1.strncpy(Module1.GetConfig(0)->simulationPath, (sbyte*)path.ToPointer(), 1024U);
+				Marshal.FreeHGlobal(path);
 				this.saveSimulationToolStripMenuItem_Click(sender, e);
 			}
 		}
