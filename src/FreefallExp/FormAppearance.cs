@@ -37,19 +37,18 @@ namespace FreefallExp
         public unsafe FormAppearance(Freefall freefall)
         {
             this.freefall = freefall;
-            bool flag = false;
+            bool constructed = false;
             try
             {
                 this.InitializeComponent();
                 // Cleared so the form can be hosted as a child control inside another window
                 // instead of standing alone as a top-level window.
                 base.TopLevel = false;
-                iConfig* config = Module1.GetConfig(0);
-                this.config = config;
+                this.config = Module1.GetConfig(0);
                 // The "Day and night" entry is added only when the config exists and its flag byte
                 // is nonzero, so the imagery list can start at either entry and an index into
                 // puImagery has no fixed meaning without that flag.
-                if ((config != null) && (config->dayNightAvailable != 0))
+                if ((this.config != null) && (this.config->dayNightAvailable != 0))
                 {
                     this.puImagery.Items.Add("Day and night");
                 }
@@ -58,21 +57,20 @@ namespace FreefallExp
                 this.puImagery.Items.Add("Topography 2");
                 // Every grid label ends in the degree sign, and the list order runs 1, 2, 5, 10,
                 // 15, 30.
-                string str = '°'.ToString();
-                this.puGrid.Items.Add("1" + str);
-                this.puGrid.Items.Add("2" + str);
-                this.puGrid.Items.Add("5" + str);
-                this.puGrid.Items.Add("10" + str);
-                this.puGrid.Items.Add("15" + str);
-                this.puGrid.Items.Add("30" + str);
-                flag = true;
+                this.puGrid.Items.Add("1°");
+                this.puGrid.Items.Add("2°");
+                this.puGrid.Items.Add("5°");
+                this.puGrid.Items.Add("10°");
+                this.puGrid.Items.Add("15°");
+                this.puGrid.Items.Add("30°");
+                constructed = true;
             }
             finally
             {
                 // If anything above throws, the partly built form is disposed before the exception
                 // leaves the constructor, because the caller never receives the instance and could
                 // not dispose it.
-                if (!flag)
+                if (!constructed)
                 {
                     base.Dispose(true);
                 }
@@ -81,10 +79,9 @@ namespace FreefallExp
 
         private void DisposeComponents()
         {
-            IContainer container = this.components;
-            if (container != null)
+            if (this.components != null)
             {
-                container.Dispose();
+                this.components.Dispose();
             }
         }
 
@@ -95,35 +92,34 @@ namespace FreefallExp
         /// </summary>
         protected unsafe void SetColor(Button b, float* c)
         {
-            int num = (int) (c[0] * 255.0);
-            if (num < 0)
+            int red = (int) (c[0] * 255.0);
+            if (red < 0)
             {
-                num = 0;
+                red = 0;
             }
-            else if (num > 0xff)
+            else if (red > 255)
             {
-                num = 0xff;
+                red = 255;
             }
             int green = (int) (c[1] * 255.0);
             if (green < 0)
             {
                 green = 0;
             }
-            else if (green > 0xff)
+            else if (green > 255)
             {
-                green = 0xff;
+                green = 255;
             }
             int blue = (int) (c[2] * 255.0);
             if (blue < 0)
             {
                 blue = 0;
             }
-            else if (blue > 0xff)
+            else if (blue > 255)
             {
-                blue = 0xff;
+                blue = 255;
             }
-            Color color = Color.FromArgb(num, green, blue);
-            b.BackColor = color;
+            b.BackColor = Color.FromArgb(red, green, blue);
         }
 
         /// <summary>
@@ -134,9 +130,9 @@ namespace FreefallExp
         protected unsafe void GetColor(Button b, float* c)
         {
             Color backColor = b.BackColor;
-            c[0] = ((float) backColor.R) / 255f;
-            c[1] = ((float) backColor.G) / 255f;
-            c[2] = ((float) backColor.B) / 255f;
+            c[0] = backColor.R / 255f;
+            c[1] = backColor.G / 255f;
+            c[2] = backColor.B / 255f;
             this.freefall.setModified();
         }
 
@@ -280,7 +276,7 @@ namespace FreefallExp
             this.cbImagery.UseVisualStyleBackColor = true;
             this.cbImagery.CheckedChanged += new EventHandler(this.cbImagery_CheckedChanged);
             this.timer1.Enabled = true;
-            this.timer1.Interval = 0x2710;
+            this.timer1.Interval = 10000;
             this.timer1.Tick += new EventHandler(this.timer1_Tick);
             resources.ApplyResources(this, "$this");
             base.AutoScaleMode = AutoScaleMode.Font;
@@ -308,11 +304,9 @@ namespace FreefallExp
             // all.
             if (this.config != null)
             {
-                DialogResult result = this.colorDialog1.ShowDialog();
-                if (result == DialogResult.OK)
+                if (this.colorDialog1.ShowDialog() == DialogResult.OK)
                 {
-                    Color color = this.colorDialog1.Color;
-                    this.cwCities.BackColor = color;
+                    this.cwCities.BackColor = this.colorDialog1.Color;
                     // Sets the button colour first, because GetColor reads it back from BackColor
                     // to fill the config floats; reversing these two lines would store the old
                     // colour.
@@ -326,11 +320,9 @@ namespace FreefallExp
         {
             if (this.config != null)
             {
-                DialogResult result = this.colorDialog1.ShowDialog();
-                if (result == DialogResult.OK)
+                if (this.colorDialog1.ShowDialog() == DialogResult.OK)
                 {
-                    Color color = this.colorDialog1.Color;
-                    this.cwBoundaries.BackColor = color;
+                    this.cwBoundaries.BackColor = this.colorDialog1.Color;
                     this.GetColor(this.cwBoundaries, this.config->boundariesColor);
                     this.freefall.Invalidate();
                 }
@@ -341,11 +333,9 @@ namespace FreefallExp
         {
             if (this.config != null)
             {
-                DialogResult result = this.colorDialog1.ShowDialog();
-                if (result == DialogResult.OK)
+                if (this.colorDialog1.ShowDialog() == DialogResult.OK)
                 {
-                    Color color = this.colorDialog1.Color;
-                    this.cwCoastlines.BackColor = color;
+                    this.cwCoastlines.BackColor = this.colorDialog1.Color;
                     this.GetColor(this.cwCoastlines, this.config->coastlinesColor);
                     this.freefall.Invalidate();
                 }
@@ -356,11 +346,9 @@ namespace FreefallExp
         {
             if (this.config != null)
             {
-                DialogResult result = this.colorDialog1.ShowDialog();
-                if (result == DialogResult.OK)
+                if (this.colorDialog1.ShowDialog() == DialogResult.OK)
                 {
-                    Color color = this.colorDialog1.Color;
-                    this.cwGrid.BackColor = color;
+                    this.cwGrid.BackColor = this.colorDialog1.Color;
                     this.GetColor(this.cwGrid, this.config->gridColor);
                     this.freefall.Invalidate();
                 }
@@ -371,11 +359,9 @@ namespace FreefallExp
         {
             if (this.config != null)
             {
-                DialogResult result = this.colorDialog1.ShowDialog();
-                if (result == DialogResult.OK)
+                if (this.colorDialog1.ShowDialog() == DialogResult.OK)
                 {
-                    Color color = this.colorDialog1.Color;
-                    this.cwLinks.BackColor = color;
+                    this.cwLinks.BackColor = this.colorDialog1.Color;
                     this.GetColor(this.cwLinks, this.config->linksColor);
                     this.freefall.Invalidate();
                 }
@@ -386,11 +372,9 @@ namespace FreefallExp
         {
             if (this.config != null)
             {
-                DialogResult result = this.colorDialog1.ShowDialog();
-                if (result == DialogResult.OK)
+                if (this.colorDialog1.ShowDialog() == DialogResult.OK)
                 {
-                    Color color = this.colorDialog1.Color;
-                    this.cwNetwork.BackColor = color;
+                    this.cwNetwork.BackColor = this.colorDialog1.Color;
                     this.GetColor(this.cwNetwork, this.config->networkColor);
                     this.freefall.Invalidate();
                 }
@@ -401,7 +385,7 @@ namespace FreefallExp
         {
             if (this.config != null)
             {
-                this.config->shadow = ((float) this.tbShadow.Value) / 100f;
+                this.config->shadow = this.tbShadow.Value / 100f;
                 // Only the shadow setting requests a display reconfigure before the repaint;
                 // colour changes above only invalidate.
                 this.freefall.setReconfigureDisplay(1);
@@ -571,7 +555,7 @@ namespace FreefallExp
 
         private void timer1_Tick(object sender, EventArgs e)
         {
-            // The timer fires once after 10000 ms (0x2710) and then turns itself off.
+            // The timer fires once after 10000 ms and then turns itself off.
             this.timer1.Enabled = false;
         }
 
@@ -580,9 +564,9 @@ namespace FreefallExp
         /// base class is disposed even if that throws. The finalizer path skips the managed
         /// components.
         /// </summary>
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (b)
+            if (disposing)
             {
                 try
                 {
