@@ -31,7 +31,7 @@ namespace FreefallExp
 		{
 			this.form = form;
 
-			bool flag = false;
+			bool constructed = false;
 			try
 			{
 				this.inhibit = 0;
@@ -51,11 +51,11 @@ namespace FreefallExp
 				// the 25 ms default.
 				this.startTimer();
 				this.setSimulationTimerAndInterval();
-				flag = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!constructed)
 				{
 					base.Dispose(true);
 				}
@@ -110,10 +110,9 @@ namespace FreefallExp
 
 				if (p == 1)
 				{
-					int im = lastSelected;
-					if (im > -1)
+					if (lastSelected > -1)
 					{
-						pView->lockedOn = im;
+						pView->lockedOn = lastSelected;
 					}
 				}
 				else if (p == 2)
@@ -169,7 +168,7 @@ namespace FreefallExp
 				{
 					simulation->SimulationInterval = n + 1;
 					n = simulation->SimulationInterval;
-					FTInterval = (double)n / (double)(config->internalClockRate);
+					FTInterval = (double)n / config->internalClockRate;
 				} while (FTInterval < currentInterval);
 			}
 			this.tmr.Interval = FTInterval * 1000;
@@ -181,10 +180,9 @@ namespace FreefallExp
 		}
 		public void setModified()
 		{
-			Form pForm = this.form;
-			if (pForm != null && this.inhibit == 0)
+			if (this.form != null && this.inhibit == 0)
 			{
-				((Form1)pForm).setModified(1);
+				((Form1)this.form).setModified(1);
 			}
 		}
 		protected override void OnMouseWheel(MouseEventArgs e)
@@ -194,10 +192,9 @@ namespace FreefallExp
 
 		private void mouseDown(object sender, MouseEventArgs e)
 		{
-			Point clickPoint = new Point(e.X, e.Y);
 			// oldPoint is the reference for every following move delta, so it is set before any
 			// mode is chosen.
-			oldPoint = clickPoint;
+			oldPoint = new Point(e.X, e.Y);
 
 			Select();
 
@@ -340,8 +337,8 @@ namespace FreefallExp
 							break;
 						}
 				}
-				pView->cy = (float)((double)(float)(deltaX * lambdaPerWidth / size.Width) + (double)pView->cy);
-				pView->cx = (float)((double)pView->cx - (float)(deltaY * phiPerHeight / size.Height));
+				pView->cy = (float)(deltaX * lambdaPerWidth / size.Width) + pView->cy;
+				pView->cx = pView->cx - (float)(deltaY * phiPerHeight / size.Height);
 			}
 			else if (this.inZoom != 0)
 			{
@@ -350,7 +347,7 @@ namespace FreefallExp
 				{
 					// Dividing for upward motion and multiplying for downward keeps sy positive,
 					// and the cap at 2.2 bounds it.
-					pView->sy = (float)((double)pView->sy / (verticalDelta * 0.01 + 1.0));
+					pView->sy = (float)(pView->sy / (verticalDelta * 0.01 + 1.0));
 				}
 				else
 				{
@@ -368,8 +365,7 @@ namespace FreefallExp
 			}
 
 			// Moving oldPoint to the current point makes each move apply only its own increment.
-			ref Point point = ref this.oldPoint;
-			point = mousePoint;
+			this.oldPoint = mousePoint;
 			this.Invalidate();
 		}
 
@@ -382,7 +378,7 @@ namespace FreefallExp
 
 			if (delta > 0.0)
 			{
-				pView->sy = (float)((double)pView->sy / (delta * 0.01 + 1.0));
+				pView->sy = (float)(pView->sy / (delta * 0.01 + 1.0));
 			}
 			else
 			{
@@ -414,7 +410,7 @@ namespace FreefallExp
 			// this step together keep the simulated rate matching internalClockRate.
 			simulation->surrogateClock += simulation->SimulationInterval;
 
-			pFreefall.config->julianDay = ((double)(pFreefall.simulation->surrogateClock));
+			pFreefall.config->julianDay = pFreefall.simulation->surrogateClock;
 
 			Module1.step(0);
 			if (Module1.GetNumSelectedSatellites(0) == 1 && pFreefall.formInfo != null && pFreefall.content == "Info")
@@ -452,10 +448,9 @@ namespace FreefallExp
 			if (this.simulation->runSimulation == 0)
 			{
 				Module1.TransitionImmediately(0, viewid);
-				Form pForm = this.form;
-				if (pForm != null)
+				if (this.form != null)
 				{
-					((Form1)pForm).UpdateToolbar();
+					((Form1)this.form).UpdateToolbar();
 				}
 			}
 			else
@@ -515,9 +510,9 @@ namespace FreefallExp
 		{
 		}
 
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (b)
+			if (disposing)
 			{
 				this.tmr.Dispose();
 				base.Dispose(true);

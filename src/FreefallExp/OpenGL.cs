@@ -19,27 +19,26 @@ namespace FreefallExp
 		/// </summary>
 		public unsafe OpenGL()
 		{
-			bool flag = false;
+			bool constructed = false;
 			try
 			{
 				this.reconfigureDisplay = 0;
 				Module1.TextRenderInit();
-				IntPtr intPtr = base.Handle;
-				HDC__* ptr = Module1.GetDC((HWND__*)((void*)intPtr));
-				this.m_hDC = ptr;
-				if (ptr == null)
+				HDC__* hdc = Module1.GetDC((HWND__*)(void*)base.Handle);
+				this.m_hDC = hdc;
+				if (hdc == null)
 				{
-					flag = true;
+					constructed = true;
 				}
 				else
 				{
-					this.MySetPixelFormat(ptr);
-					flag = true;
+					this.MySetPixelFormat(hdc);
+					constructed = true;
 				}
 			}
 			finally
 			{
-				if (!flag)
+				if (!constructed)
 				{
 					base.Dispose(true);
 				}
@@ -94,9 +93,7 @@ namespace FreefallExp
 
 		protected override void OnResize(EventArgs e)
 		{
-			Size size = base.Size;
-			Size size2 = base.Size;
-			Module1.GLResize(0, size2.Width, size.Height);
+			Module1.GLResize(0, base.Size.Width, base.Size.Height);
 		}
 
 		public static void LoadHRT(object obj)
@@ -108,9 +105,9 @@ namespace FreefallExp
 		/// Text rendering is released before the base disposes, and the finally runs base disposal
 		/// even if the release throws.
 		/// </summary>
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (b)
+			if (disposing)
 			{
 				try
 				{

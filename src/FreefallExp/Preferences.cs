@@ -105,7 +105,7 @@ namespace FreefallExp
 		{
 			this.freefall = freefall;
 			failures = 0;
-			bool flag = false;
+			bool constructed = false;
 			try
 			{
 				InitializeComponent();
@@ -142,11 +142,11 @@ namespace FreefallExp
 				}
 				openFileDialog1.Filter = "Freefall simulations (*.ffs)|*.ffs|All files (*.*)|*.*";
 				openFileDialog1.FilterIndex = 0;
-				flag = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!constructed)
 				{
 					base.Dispose(disposing: true);
 				}
@@ -399,10 +399,9 @@ namespace FreefallExp
 				{
 					// strncpy needs an unmanaged ANSI copy of the path. It copies at most 1024
 					// bytes, and the copy is freed right after.
-					sbyte* ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(openFileDialog1.FileName);
-					Module1.strncpy(Module1.GetConfig(0)->startupSimulation, ptr, 1024u);
-					IntPtr ptr2 = new IntPtr((void*)ptr);
-					Marshal.FreeHGlobal(ptr2);
+					sbyte* path = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(openFileDialog1.FileName);
+					Module1.strncpy(Module1.GetConfig(0)->startupSimulation, path, 1024u);
+					Marshal.FreeHGlobal(new IntPtr(path));
 				}
 				// This runs only when the user confirms a file. Cancelling leaves the stored path
 				// unchanged.
@@ -493,7 +492,7 @@ namespace FreefallExp
 			sbyte* ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(text);
 			Module1.strncpy(dst, ptr, size - 1);
 			dst[size - 1] = 0;
-			Marshal.FreeHGlobal(new IntPtr((void*)ptr));
+			Marshal.FreeHGlobal(new IntPtr(ptr));
 		}
 
 		/// <summary>
@@ -527,7 +526,7 @@ namespace FreefallExp
 			{
 				sbyte* ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(serial);
 				registered = Module1.RegisterSerial(ptr);
-				Marshal.FreeHGlobal(new IntPtr((void*)ptr));
+				Marshal.FreeHGlobal(new IntPtr(ptr));
 			}
 			if (registered == 0)
 			{

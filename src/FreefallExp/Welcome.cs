@@ -24,17 +24,17 @@ namespace FreefallExp
 
 		public Welcome()
 		{
-			bool flag = false;
+			bool constructed = false;
 			try
 			{
 				InitializeComponent();
 				// The timer enables Run Demo after 4000 ms, so the user waits about 4 seconds.
 				btRunDemo.Enabled = false;
-				flag = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!constructed)
 				{
 					base.Dispose(disposing: true);
 				}
