@@ -42,7 +42,7 @@ namespace FreefallExp
                 TopLevel = false;
                 // Native track array behind the custom list. It is created with 64 and handed to
                 // MPPrepSave on save.
-                tracks = Module1.AEArrayCreate((int) 64);
+                tracks = Module1.AEArrayCreate(64);
                 iConfig* config = Module1.GetConfig(0);
                 // Setting SelectedIndex and CheckState below raises the change handlers, which
                 // write back into config and call setModified. This call and the one after
@@ -130,9 +130,8 @@ namespace FreefallExp
 
         private void DisposeComponents()
         {
-            IContainer container = components;
-            if (container != null) {
-                container.Dispose();
+            if (components != null) {
+                components.Dispose();
             }
         }
 
@@ -294,23 +293,19 @@ namespace FreefallExp
                 listView1.SuspendLayout();
                 int i;
                 TrackInfo* track;
-                string[] array2 = openFileDialog1.FileNames;
-                for (i = 0; i < array2.Length; i++) {
-                    sbyte* ptr;
-                    IntPtr ptr2;
-                    IntPtr ptr3 = Marshal.StringToHGlobalAnsi(array2[i]);
-                    ptr = (sbyte*) ptr3.ToPointer();
-                    track = Module1.MPCreateTrackWithUrl(ptr);
+                string[] files = openFileDialog1.FileNames;
+                for (i = 0; i < files.Length; i++) {
+                    IntPtr path = Marshal.StringToHGlobalAnsi(files[i]);
+                    track = Module1.MPCreateTrackWithUrl((sbyte*) path.ToPointer());
                     if (track != null) {
                         // Each accepted track is appended to both the native array and the list
                         // view, in the same order.
-                        Module1.AEArrayAddElement(tracks, (void*) track);
+                        Module1.AEArrayAddElement(tracks, track);
                         // The display name is the TrackInfo's null-terminated name, decoded with
                         // the system ANSI code page.
                         listView1.Items.Add(new string(track->name));                        
                     }
-                    ptr2 = new IntPtr((void*) ptr);
-                    Marshal.FreeHGlobal(ptr2);
+                    Marshal.FreeHGlobal(path);
                 }
                 listView1.ResumeLayout(false);
                 freefall.setModified();
@@ -504,7 +499,7 @@ namespace FreefallExp
                     IntPtr ptr = Marshal.StringToHGlobalAnsi(files[i]);
                     TrackInfo* track = Module1.MPCreateTrackWithUrl((sbyte*) ptr.ToPointer());
                     if (track != null) {
-                        Module1.AEArrayAddElement(tracks, (void*) track);
+                        Module1.AEArrayAddElement(tracks, track);
                         listView1.Items.Add(new string(track->name));
                     }
                     Marshal.FreeHGlobal(ptr);

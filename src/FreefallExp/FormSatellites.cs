@@ -632,8 +632,7 @@ namespace FreefallExp
             Module1.ClearSelection(0);
             Module1.SelectSatGroup(0, n);
 
-            IntPtr ip = new IntPtr(n);            
-            Marshal.FreeHGlobal(ip);
+            Marshal.FreeHGlobal(p);
 
             // The text is cleared so the box is ready for a name search, which uses the same combo
             // box.
@@ -710,8 +709,7 @@ namespace FreefallExp
                 listView1.ResumeLayout(false);
                 ignoreChecks = 0;
 
-                IntPtr ip = new IntPtr(n);
-                Marshal.FreeHGlobal(ip);
+                Marshal.FreeHGlobal(p);
 
                 comboBox1.Text = "";
 

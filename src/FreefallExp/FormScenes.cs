@@ -321,8 +321,7 @@ namespace FreefallExp
             {
                 Module1.SetObservationName(0, e.Item, n);
 
-                IntPtr ip = new IntPtr(n);
-                Marshal.FreeHGlobal(ip);
+                Marshal.FreeHGlobal(p);
             }
 
             freefall.setModified();

@@ -58,9 +58,8 @@ namespace FreefallExp
 
         private void DisposeComponents()
         {
-            IContainer container = components;
-            if (container != null) {
-                container.Dispose();
+            if (components != null) {
+                components.Dispose();
             }
         }
 
@@ -190,22 +189,18 @@ namespace FreefallExp
             if (e.Data.GetDataPresent("FileDrop")) {
                 string[] files = (string[]) e.Data.GetData("FileDrop");
                 for (i = 0; i < files.Length; i++) {
-                    IntPtr ptr3 = Marshal.StringToHGlobalAnsi(files[i]);
-                    sbyte* filepath = (sbyte*) ptr3.ToPointer();
-                    if (addImage(filepath) < 0) {
+                    IntPtr path = Marshal.StringToHGlobalAnsi(files[i]);
+                    if (addImage((sbyte*) path.ToPointer()) < 0) {
                         addFail = 1;
                     }
-                    IntPtr ptr = new IntPtr((void*) filepath);
-                    Marshal.FreeHGlobal(ptr);
+                    Marshal.FreeHGlobal(path);
                 }
             } else if (e.Data.GetDataPresent("FileName")) {
-                IntPtr ptr2 = Marshal.StringToHGlobalAnsi((string)e.Data.GetData("FileName"));
-                sbyte* filepath2 = (sbyte*) ptr2.ToPointer();
-                if (addImage(filepath2) < 0) {
+                IntPtr path = Marshal.StringToHGlobalAnsi((string)e.Data.GetData("FileName"));
+                if (addImage((sbyte*) path.ToPointer()) < 0) {
                     addFail = 1;
                 }
-                IntPtr ptr1 = new IntPtr((void*) filepath2);
-                Marshal.FreeHGlobal(ptr1);
+                Marshal.FreeHGlobal(path);
             }
             listView1.EndUpdate();
             // Failures are reported once, after every file has been tried, not per file.
@@ -271,17 +266,14 @@ namespace FreefallExp
         {
             if (openFileDialog1.ShowDialog() == DialogResult.OK) {
                 int i;
-                string[] array2 = openFileDialog1.FileNames; 
-                sbyte* filepath;
+                string[] files = openFileDialog1.FileNames; 
                 int addFail = 0;
-                for (i = 0; i < array2.Length; i++) {
-                    IntPtr ptr3 = Marshal.StringToHGlobalAnsi(array2[i]);
-                    filepath = (sbyte*) ptr3.ToPointer();
-                    if (addImage(filepath) < 0) {
+                for (i = 0; i < files.Length; i++) {
+                    IntPtr path = Marshal.StringToHGlobalAnsi(files[i]);
+                    if (addImage((sbyte*) path.ToPointer()) < 0) {
                         addFail = 1;
                     }
-                    IntPtr ptr = new IntPtr((void*) filepath);
-                    Marshal.FreeHGlobal(ptr);
+                    Marshal.FreeHGlobal(path);
                 }
                 if (addFail != 0) {
                     MessageBox.Show(this, "Some images could not be imported.  They may be in an usupported file format.", "Image Import Error");
