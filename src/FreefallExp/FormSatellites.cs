@@ -604,8 +604,7 @@ namespace FreefallExp
             if (cb < 0) cb = 0;
             else if (cb > 255) cb = 255;
 
-            Color co = Color.FromArgb(r, g, cb);
-            b.BackColor = co;
+            b.BackColor = Color.FromArgb(r, g, cb);
         }
 
         /// <summary>
@@ -615,9 +614,9 @@ namespace FreefallExp
         private unsafe void GetColor(System.Windows.Forms.Button b, float* c)
         {
             Color co = b.BackColor;
-            c[0] = (float)(((float)co.R) / 255.0);
-            c[1] = (float)(((float)co.G) / 255.0);
-            c[2] = (float)(((float)co.B) / 255.0);
+            c[0] = (float)(co.R / 255.0);
+            c[1] = (float)(co.G / 255.0);
+            c[2] = (float)(co.B / 255.0);
         }
 
         private unsafe void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
