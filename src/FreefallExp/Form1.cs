@@ -240,7 +240,7 @@ namespace FreefallExp
 			}
 		}
 
-		private void DestroyComponents()
+		private void DisposeComponents()
 		{
 			if (this.components != null)
 			{
@@ -1307,7 +1307,7 @@ namespace FreefallExp
 				// throws.
 				try
 				{
-					this.DestroyComponents();
+					this.DisposeComponents();
 				}
 				finally
 				{
